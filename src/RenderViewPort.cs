@@ -50,11 +50,11 @@ namespace Selmevex.Core.Component.Render.Implementation
         }
 
         /// <summary>
-        /// This view port only describes a target window and never draws.
+        /// Draws through the wrapped view port.
         /// </summary>
         public void Render(bool disableError)
         {
-            throw new NotSupportedException("Rendering is not supported by this view port.");
+            viewPort.Render(disableError);
         }
         #endregion
 

@@ -1053,6 +1053,9 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 x1 = x2;
                 y1 = y2;
                 z1 = z2;
+                u1 = u2;
+                v1 = v2;
+                w1 = w2;
                 e1 = e2;
             }
             var triangles = new List<TriangleOutput>();

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using CustomEventArgs = Selmevex.Core.Framework.Utility.CustomEventArgs;
 
 namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 {

@@ -190,9 +190,9 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 currentDocument.GetProduct().OccurrenceRemoved -= OnOccurrenceRemovedHandler;
             }
 
-            // RenderTarget must be set here; SetDocument calls this before checking it, so a null
-            // renderer throws rather than logs.
-            RenderTarget.ClearScene();
+            // SetDocument calls this before checking RenderTarget, so a null renderer is skipped
+            // here and SetDocument logs it.
+            RenderTarget?.ClearScene();
 
             m_currentDocument = null;
 

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// An assembly of a product. Create it with ICadProduct.CreateCadAssembly (the root exists from the start).
+    /// </summary>
+    public class CadAssembly : CadComponent, ICadAssembly
+    {
+        private readonly List<ICadInstance> m_instances = new List<ICadInstance>();
+        private readonly List<ICadSupplementalGeometry> m_geometries = new List<ICadSupplementalGeometry>();
+
+        internal CadAssembly(CadProduct product, int id)
+            : base(product, id)
+        {
+        }
+
+        public IReadOnlyList<ICadInstance> Instances
+        {
+            get { return m_instances; }
+        }
+
+        public IReadOnlyList<ICadSupplementalGeometry> SupplementalGeometries
+        {
+            get { return m_geometries; }
+        }
+
+        /// <summary>Adds an instance once.</summary>
+        public void AddInstance(ICadInstance instance)
+        {
+            if (instance != null && !m_instances.Contains(instance))
+            {
+                m_instances.Add(instance);
+            }
+        }
+
+        /// <summary>Removes an instance; false when it was not in the assembly.</summary>
+        public bool RemoveInstance(ICadInstance instance)
+        {
+            return m_instances.Remove(instance);
+        }
+
+        /// <summary>Makes a new supplemental geometry with an id of the product.</summary>
+        public ICadSupplementalGeometry CreateCadGeometry(ICadEntity parent, SupplementalGeometryType type)
+        {
+            var geometry = new CadSupplementalGeometry(Product.NewId(), parent ?? this, type);
+            m_geometries.Add(geometry);
+            return geometry;
+        }
+    }
+}

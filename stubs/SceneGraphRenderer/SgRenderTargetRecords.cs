@@ -1,0 +1,126 @@
+// Stand-in for the browser-hosted scene-graph renderer (SceneGraphRenderer), which is not rebuilt here:
+// the records SgRenderTarget keeps of what it was told, for a caller to read back.
+using System.Collections.Generic;
+using System.Drawing;
+using Selmevex.Core.Component.UI.Interfaces.DataObjects;
+using Selmevex.Core.Framework;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Toolkits;
+
+namespace SceneGraphRenderer
+{
+    /// <summary>
+    /// One UpdateScene call.
+    /// </summary>
+    public class SgSceneUpdate
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public SgSceneUpdate(int? ownerId, List<int> entityIds, ICadDocument document, EUpdateSceneMode mode)
+        {
+            OwnerId = ownerId;
+            EntityIds = entityIds;
+            Document = document;
+            Mode = mode;
+        }
+
+        public int? OwnerId { get; }
+
+        public List<int> EntityIds { get; }
+
+        public ICadDocument Document { get; }
+
+        public EUpdateSceneMode Mode { get; }
+    }
+
+    /// <summary>
+    /// One HighlightObject call.
+    /// </summary>
+    public class SgHighlight
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public SgHighlight(int id, EHighlightMode mode, EHighlightStyle style, ICadProduct product)
+        {
+            Id = id;
+            Mode = mode;
+            Style = style;
+            Product = product;
+        }
+
+        public int Id { get; }
+
+        public EHighlightMode Mode { get; }
+
+        public EHighlightStyle Style { get; }
+
+        public ICadProduct Product { get; }
+    }
+
+    /// <summary>
+    /// A camera drag: started by a mouse button down, moved by mouse moves.
+    /// </summary>
+    public class SgCameraDrag
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public SgCameraDrag(ERenderManipulatorMode mode, Point start)
+        {
+            Mode = mode;
+            Start = start;
+            Last = start;
+        }
+
+        public ERenderManipulatorMode Mode { get; }
+
+        public Point Start { get; }
+
+        /// <summary>The last point the mouse was at.</summary>
+        public Point Last { get; set; }
+    }
+
+    /// <summary>
+    /// The view state that image capture replaces and restores.
+    /// </summary>
+    public class SgImageCaptureState
+    {
+        public int Width { get; set; }
+
+        public int Height { get; set; }
+
+        public Color BackgroundTopColor { get; set; }
+
+        public Color BackgroundBottomColor { get; set; }
+
+        public RenderMode RenderMode { get; set; }
+    }
+
+    /// <summary>
+    /// The arguments of the last Prepare/UpdateSceneGraphStateForImageCapture call.
+    /// </summary>
+    public class SgImageCaptureSettings
+    {
+        public bool RestoreDefaultColors { get; set; }
+
+        public int Width { get; set; }
+
+        public int Height { get; set; }
+
+        public ERenderMode ScreenMode { get; set; }
+
+        public Color BackgroundColor { get; set; }
+
+        public Color CrossSectionCapColor { get; set; }
+
+        public RenderMode RenderMode { get; set; }
+
+        public bool PmiInFront { get; set; }
+
+        public ReducedPointFont PointFont { get; set; }
+
+        public bool RemoveUndesiredIllustrationLines { get; set; }
+    }
+}
