@@ -339,7 +339,11 @@ namespace SceneGraphRenderer
             Height = height;
             BackgroundTopColor = backgroundColor;
             BackgroundBottomColor = backgroundColor;
-            RenderMode = renderMode;
+            // NotSet asks for no particular mode: the mode the scene has (e.g. a view's) stays.
+            if (renderMode != RenderMode.NotSet)
+            {
+                RenderMode = renderMode;
+            }
             IsDirty = true;
         }
 
