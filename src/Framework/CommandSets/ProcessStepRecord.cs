@@ -8,8 +8,6 @@ namespace Selmevex.Core.Framework.CommandSets
     /// </summary>
     public class ProcessStepRecord : IDynamicObject
     {
-        public string PublishedName { get; set; } = string.Empty;
-
         /// <summary>The ids of the occurrences built out by this step.</summary>
         public List<int> OccurrenceIdsInBuildout { get; set; } = new List<int>();
 

@@ -8,7 +8,6 @@ namespace Selmevex.Core.Framework.Documents
     public class CadAssembly : CadComponent, ICadAssembly
     {
         private readonly List<ICadInstance> m_instances = new List<ICadInstance>();
-        private readonly List<ICadSupplementalGeometry> m_geometries = new List<ICadSupplementalGeometry>();
 
         internal CadAssembly(CadProduct product, int id)
             : base(product, id)
@@ -18,11 +17,6 @@ namespace Selmevex.Core.Framework.Documents
         public IReadOnlyList<ICadInstance> Instances
         {
             get { return m_instances; }
-        }
-
-        public IReadOnlyList<ICadSupplementalGeometry> SupplementalGeometries
-        {
-            get { return m_geometries; }
         }
 
         /// <summary>Adds an instance once.</summary>
@@ -40,12 +34,10 @@ namespace Selmevex.Core.Framework.Documents
             return m_instances.Remove(instance);
         }
 
-        /// <summary>Makes a new supplemental geometry with an id of the product.</summary>
+        /// <summary>Makes a new supplemental geometry with an id of the product; the view it is added to keeps it.</summary>
         public ICadSupplementalGeometry CreateCadGeometry(ICadEntity parent, SupplementalGeometryType type)
         {
-            var geometry = new CadSupplementalGeometry(Product.NewId(), parent ?? this, type);
-            m_geometries.Add(geometry);
-            return geometry;
+            return new CadSupplementalGeometry(Product.NewId());
         }
     }
 }

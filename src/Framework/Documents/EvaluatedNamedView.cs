@@ -19,7 +19,6 @@ namespace Selmevex.Core.Framework.Documents
         public EvaluatedNamedView(ICadProduct product, INamedView view, Dictionary<int, ICadOccurrence[]> cache)
         {
             m_product = product;
-            View = view;
             m_shown = new HashSet<ICadOccurrence>(EntityVisibilityMap.GetUnionOfRawViewEntities(product, view.EntitiesToShow, view.Queries, cache)
                 .OfType<ICadOccurrence>());
             foreach (var item in view.Placement)
@@ -30,8 +29,6 @@ namespace Selmevex.Core.Framework.Documents
                 }
             }
         }
-
-        public INamedView View { get; }
 
         public IEnumerable<ICadOccurrence> GetAllVisibleOccurrences()
         {

@@ -8,9 +8,7 @@ namespace Selmevex.Core.Framework.Documents
     public enum EntityType
     {
         /// <summary>A face (EntityId: its face id) of a part (ParentId: the part id).</summary>
-        CadPart,
-        /// <summary>An assembly.</summary>
-        CadAssembly
+        CadPart
     }
 
     /// <summary>
@@ -42,8 +40,6 @@ namespace Selmevex.Core.Framework.Documents
     public class GdtAnnotation
     {
         private readonly List<CoreEntityId> m_associations = new List<CoreEntityId>();
-
-        public string PublishedName { get; set; } = string.Empty;
 
         /// <summary>The associated entities.</summary>
         public IReadOnlyList<CoreEntityId> GdtAssociations

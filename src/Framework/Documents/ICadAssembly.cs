@@ -3,15 +3,12 @@ using System.Collections.Generic;
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
-    /// An assembly: instances of parts and assemblies, and supplemental geometry.
+    /// An assembly: instances of parts and assemblies.
     /// </summary>
     public interface ICadAssembly : ICadComponent
     {
         /// <summary>The instances in the assembly.</summary>
         IReadOnlyList<ICadInstance> Instances { get; }
-
-        /// <summary>The supplemental geometry made in the assembly.</summary>
-        IReadOnlyList<ICadSupplementalGeometry> SupplementalGeometries { get; }
 
         /// <summary>Adds an instance (the occurrences follow on RebuildOccurrenceTree).</summary>
         void AddInstance(ICadInstance instance);

@@ -25,8 +25,6 @@ namespace Selmevex.Core.Framework.Documents
 
         public int Id { get; }
 
-        public string PublishedName { get; set; } = string.Empty;
-
         public PartMesh GetMesh()
         {
             return m_mesh;

@@ -26,12 +26,6 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>The id of the part occurrence a section cap belongs to.</summary>
         int SectionCapPartOccurrenceId { get; set; }
 
-        /// <summary>The kind of geometry.</summary>
-        SupplementalGeometryType GeometryType { get; }
-
-        /// <summary>The entity the geometry was made under.</summary>
-        ICadEntity Parent { get; }
-
         /// <summary>The geometry to draw.</summary>
         Primitives.Primitives VisualRepresentation { get; set; }
     }
@@ -41,11 +35,9 @@ namespace Selmevex.Core.Framework.Documents
     /// </summary>
     public class CadSupplementalGeometry : ICadSupplementalGeometry
     {
-        internal CadSupplementalGeometry(int id, ICadEntity parent, SupplementalGeometryType type)
+        internal CadSupplementalGeometry(int id)
         {
             Id = id;
-            Parent = parent;
-            GeometryType = type;
         }
 
         public int Id { get; }
@@ -57,10 +49,6 @@ namespace Selmevex.Core.Framework.Documents
         public int ActionId { get; set; }
 
         public int SectionCapPartOccurrenceId { get; set; }
-
-        public SupplementalGeometryType GeometryType { get; }
-
-        public ICadEntity Parent { get; }
 
         public Primitives.Primitives VisualRepresentation { get; set; }
     }

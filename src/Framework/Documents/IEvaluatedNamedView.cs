@@ -8,9 +8,6 @@ namespace Selmevex.Core.Framework.Documents
     /// </summary>
     public interface IEvaluatedNamedView
     {
-        /// <summary>The view.</summary>
-        INamedView View { get; }
-
         /// <summary>The occurrences the view shows, with the descendants of each shown one, in tree order.</summary>
         IEnumerable<ICadOccurrence> GetAllVisibleOccurrences();
 

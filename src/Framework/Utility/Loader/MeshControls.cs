@@ -7,8 +7,6 @@ namespace Selmevex.Core.Framework.Utility.Loader
     /// </summary>
     public enum EMeshGeneration
     {
-        /// <summary>Tessellated from the model.</summary>
-        Standard,
         /// <summary>Generated at run time and not kept with the model.</summary>
         TransientDagBase
     }
