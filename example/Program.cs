@@ -35,7 +35,7 @@ namespace Selmevex.Render.Example
             var product = document.GetProduct();
             var part = product.CreateCadPart();
             part.Name = part.PublishedName = "Cube";
-            ((CadPart)part).SetMesh(Cube());
+            part.SetMesh("cube", Cube(), new MeshControls(), 7, true);
             var instance = product.CreateCadInstance();
             instance.Name = instance.PublishedName = "Cube";
             instance.ReferencedEntity = part;

@@ -45,7 +45,7 @@ namespace Selmevex.Render.Tests
             var doubled = TestModel.Cube();
             // The x = +1 face crosses z = 0; given twice, each of its directed edges is used twice.
             doubled.AddFace(doubled.GetFace(2));
-            ((CadPart)part).SetMesh(doubled);
+            part.SetMesh("doubled", doubled, new MeshControls(), 7, true);
             TestModel.AddView(document, "Cut", instance, TestModel.Plane(0, 0, 0, 0, 0, 1));
             var tool = new CapTool(false, true);
 
@@ -113,6 +113,32 @@ namespace Selmevex.Render.Tests
             Assert.All(triangles.SelectMany(t => t), p => Assert.Equal(-1e-5, p.Z, 7));
             Assert.Equal(1, progress.ItemCount);
             Assert.Equal(1, progress.FinishedCount);
+        }
+
+        [Fact]
+        public void AddLightWeightViewCaps_PartWithBody_MergesTheBodyOutlineIntoThePartCap()
+        {
+            var document = TestModel.CubeDocument(out var part, out var instance);
+            var product = document.GetProduct();
+            // A body: the same cube moved 3 along x, so its outline does not overlap the part's.
+            var bodyMesh = TestModel.Cube();
+            for (var i = 0; i < bodyMesh.PositionList.Count; ++i)
+            {
+                var p = bodyMesh.PositionList[i];
+                bodyMesh.PositionList[i] = new Coords3f(p.x + 3, p.y, p.z);
+            }
+            var body = (CadBody)product.CreateCadBody();
+            body.SetMesh(bodyMesh);
+            part.AddBody(body);
+            product.RebuildOccurrenceTree();
+            var view = TestModel.AddView(document, "Cut", instance, TestModel.Plane(0, 0, 0, 0, 0, 1));
+
+            new CapTool(false, false).AddLightWeightViewCaps(document, Color.Red, false, true, new ProgressTracker());
+
+            var cap = Assert.Single(view.SectionCapGeometry);
+            var triangles = CapTriangles(cap.VisualRepresentation);
+            Assert.Equal(8.0, TriangleArea(triangles), 4);
+            Assert.Equal(4.0, TriangleArea(triangles.Where(t => t.All(c => c.X > 1.5))), 4);
         }
 
         [Theory]

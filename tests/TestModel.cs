@@ -2,6 +2,7 @@ using System.Linq;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Primitives.Mesh;
+using Selmevex.Core.Framework.Utility.Loader;
 using Selmevex.Core.Framework.Utility.Math;
 using Xunit;
 
@@ -60,7 +61,7 @@ namespace Selmevex.Render.Tests
             part = product.CreateCadPart();
             part.Name = "Cube";
             part.PublishedName = "Cube";
-            ((CadPart)part).SetMesh(Cube());
+            part.SetMesh("cube", Cube(), new MeshControls(), 7, true);
             instance = product.CreateCadInstance();
             instance.Name = "Cube";
             instance.PublishedName = "Cube";

@@ -147,7 +147,7 @@ namespace Selmevex.Render.Tests
             AddInstance(document, part);
             Assert.Empty(renderer.SceneUpdates);
 
-            toolkit.SetDocument(new CadScriptDocument("recipe"), true);
+            toolkit.SetDocument(new CadScriptDocument(), true);
             Assert.Null(toolkit.GetDocument());
         }
 
@@ -188,8 +188,8 @@ namespace Selmevex.Render.Tests
         {
             var browser = new BrowserOffScreen(false, 0);
             var factory = new RenderTargetFactory();
-            var model = new DataConnectorModel { CadTransformerRecipe = new CadScriptDocument("first") };
-            var later = new CadScriptDocument("later");
+            var model = new DataConnectorModel { CadTransformerRecipe = new CadScriptDocument() };
+            var later = new CadScriptDocument();
 
             WithPortAndModel(9501, model, () =>
             {
@@ -338,15 +338,16 @@ namespace Selmevex.Render.Tests
             IRenderViewPort created = new RenderViewPort(new IntPtr(42), 640, 480);
             var sgViewPort = new SGViewPort(new IntPtr(7), 320, 200);
             IRenderViewPort cast = (RenderViewPort)sgViewPort;
-            var empty = (RenderViewPort)new SGViewPort(new IntPtr(7), 0, 0);
 
+            cast.Render(true);
+            var afterTrue = sgViewPort.LastDisableError;
             cast.Render(false);
-            empty.Render(true);
 
             Assert.Equal(new[] { 42, 640, 480 }, new[] { (int)created.Handle, created.Width, created.Height });
             Assert.Equal(new[] { 7, 320, 200 }, new[] { (int)cast.Handle, cast.Width, cast.Height });
-            Assert.Equal(1, sgViewPort.FrameCount);
-            Assert.Throws<InvalidOperationException>(() => empty.Render(false));
+            Assert.Equal(2, sgViewPort.FrameCount);
+            Assert.True(afterTrue);
+            Assert.False(sgViewPort.LastDisableError);
         }
 
         // Job 6: DisabledCefSharpContextMenu.

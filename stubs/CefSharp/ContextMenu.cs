@@ -52,12 +52,6 @@ namespace CefSharp
     /// </summary>
     public interface IMenuModel
     {
-        /// <summary>The number of items.</summary>
-        int Count { get; }
-
-        /// <summary>Adds an item; true when added.</summary>
-        bool AddItem(CefMenuCommand commandId, string label);
-
         /// <summary>Removes all items; true when done.</summary>
         bool Clear();
     }
@@ -69,17 +63,13 @@ namespace CefSharp
     {
         private readonly List<KeyValuePair<CefMenuCommand, string>> m_items = new List<KeyValuePair<CefMenuCommand, string>>();
 
-        /// <summary>The items, command and label, in order.</summary>
-        public IReadOnlyList<KeyValuePair<CefMenuCommand, string>> Items
-        {
-            get { return m_items; }
-        }
-
+        /// <summary>The number of items.</summary>
         public int Count
         {
             get { return m_items.Count; }
         }
 
+        /// <summary>Adds an item; true when added.</summary>
         public bool AddItem(CefMenuCommand commandId, string label)
         {
             m_items.Add(new KeyValuePair<CefMenuCommand, string>(commandId, label));
@@ -98,15 +88,10 @@ namespace CefSharp
     /// </summary>
     public enum CefMenuCommand
     {
-        NotFound = -1,
         Back = 100,
-        Forward = 101,
         Reload = 102,
         Copy = 113,
-        Paste = 114,
-        SelectAll = 116,
-        Print = 131,
-        ViewSource = 132
+        Print = 131
     }
 
     /// <summary>
@@ -115,11 +100,7 @@ namespace CefSharp
     [System.Flags]
     public enum CefEventFlags
     {
-        None = 0,
-        ShiftDown = 1 << 1,
-        ControlDown = 1 << 2,
-        AltDown = 1 << 3,
-        LeftMouseButton = 1 << 4
+        None = 0
     }
 }
 

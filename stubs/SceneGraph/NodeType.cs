@@ -7,10 +7,6 @@ namespace SceneGraph.Core
     /// </summary>
     public enum NodeType
     {
-        Root,
-        Assembly,
-        Part,
-        Body,
-        Geometry
+        Root
     }
 }

@@ -35,6 +35,8 @@ namespace SceneGraphRenderer
         private readonly bool[] m_clippingPlaneEnabled = new bool[6];
         private List<Plane3d> m_clippingPlanes = new List<Plane3d>();
         private RenderSettings m_renderSettings = new RenderSettings();
+        private bool m_includeBodyOccurrencesWhenApplyingShow = true;
+        private SgImageCaptureState m_savedImageCaptureState;
 
         /// <summary>
         /// Constructor.
@@ -48,7 +50,6 @@ namespace SceneGraphRenderer
             BackgroundTopColor = Color.White;
             BackgroundBottomColor = Color.White;
             RenderMode = RenderMode.Shaded;
-            IncludeBodyOccurrencesWhenApplyingShow = true;
         }
 
         #region Read-back
@@ -110,12 +111,6 @@ namespace SceneGraphRenderer
             get { return m_renderSettings; }
         }
 
-        /// <summary>Whether full detail is forced.</summary>
-        public bool ForceRenderDetails { get; private set; }
-
-        /// <summary>Whether showing a part occurrence also shows its body occurrences.</summary>
-        public bool IncludeBodyOccurrencesWhenApplyingShow { get; private set; }
-
         /// <summary>The clipping planes.</summary>
         public IReadOnlyList<Plane3d> ClippingPlanes
         {
@@ -161,17 +156,8 @@ namespace SceneGraphRenderer
         /// <summary>The last drag a mouse up ended.</summary>
         public SgCameraDrag LastCameraDrag { get; private set; }
 
-        /// <summary>Whether the scene changed since the last capture.</summary>
-        public bool IsDirty { get; private set; }
-
-        /// <summary>How often SyncRendererForTest was called.</summary>
-        public int SyncCount { get; private set; }
-
-        /// <summary>The arguments of the last image capture preparation or update.</summary>
+        /// <summary>The image size of the last image capture preparation or update.</summary>
         public SgImageCaptureSettings ImageCaptureSettings { get; private set; }
-
-        /// <summary>The state the last PrepareSceneGraphStateForImageCapture replaced.</summary>
-        public SgImageCaptureState SavedImageCaptureState { get; private set; }
 
         /// <summary>Whether the saved state was put back since the last preparation.</summary>
         public bool ImageCaptureStateRestored { get; private set; }
@@ -203,7 +189,6 @@ namespace SceneGraphRenderer
             m_coordinateSystems.Clear();
             m_animationPlacements.Clear();
             m_animationCoordinateSystems.Clear();
-            IsDirty = true;
         }
 
         public void UpdateScene(int? ownerId, List<int> entityIds, ICadDocument document, EUpdateSceneMode mode)
@@ -218,14 +203,11 @@ namespace SceneGraphRenderer
                 m_visibleOccurrenceIds.ExceptWith(entityIds);
                 ResetPlacementMultiple(true, entityIds, true);
             }
-
-            IsDirty = true;
         }
 
         public void HighlightObject(int id, EHighlightMode mode, EHighlightStyle style, ICadProduct product)
         {
-            m_highlights.Add(new SgHighlight(id, mode, style, product));
-            IsDirty = true;
+            m_highlights.Add(new SgHighlight(id, mode));
         }
 
         /// <summary>
@@ -283,7 +265,6 @@ namespace SceneGraphRenderer
             if (ActiveCameraDrag != null)
             {
                 ActiveCameraDrag.Last = new Point(x, y);
-                IsDirty = true;
             }
         }
 
@@ -305,7 +286,7 @@ namespace SceneGraphRenderer
             ERenderMode screenMode, Color backgroundColor, Color crossSectionCapColor, RenderMode renderMode,
             bool pmiInFront, ReducedPointFont pointFont, bool removeUndesiredIllustrationLines)
         {
-            SavedImageCaptureState = new SgImageCaptureState
+            m_savedImageCaptureState = new SgImageCaptureState
             {
                 Width = Width,
                 Height = Height,
@@ -322,19 +303,7 @@ namespace SceneGraphRenderer
             ERenderMode screenMode, Color backgroundColor, Color crossSectionCapColor, RenderMode renderMode,
             bool pmiInFront, ReducedPointFont pointFont, bool removeUndesiredIllustrationLines)
         {
-            ImageCaptureSettings = new SgImageCaptureSettings
-            {
-                RestoreDefaultColors = restoreDefaultColors,
-                Width = width,
-                Height = height,
-                ScreenMode = screenMode,
-                BackgroundColor = backgroundColor,
-                CrossSectionCapColor = crossSectionCapColor,
-                RenderMode = renderMode,
-                PmiInFront = pmiInFront,
-                PointFont = pointFont,
-                RemoveUndesiredIllustrationLines = removeUndesiredIllustrationLines
-            };
+            ImageCaptureSettings = new SgImageCaptureSettings { Width = width, Height = height };
             Width = width;
             Height = height;
             BackgroundTopColor = backgroundColor;
@@ -344,12 +313,11 @@ namespace SceneGraphRenderer
             {
                 RenderMode = renderMode;
             }
-            IsDirty = true;
         }
 
         public void RestoreSceneGraphStateAfterImageCapture()
         {
-            var saved = SavedImageCaptureState;
+            var saved = m_savedImageCaptureState;
             if (saved != null)
             {
                 Width = saved.Width;
@@ -358,21 +326,21 @@ namespace SceneGraphRenderer
                 BackgroundBottomColor = saved.BackgroundBottomColor;
                 RenderMode = saved.RenderMode;
                 ImageCaptureStateRestored = true;
-                IsDirty = true;
             }
         }
 
+        /// <summary>
+        /// This stand-in has no levels of detail: nothing to do.
+        /// </summary>
         public void SetForceRenderDetails(bool force)
         {
-            ForceRenderDetails = force;
         }
 
         /// <summary>
-        /// Nothing is pending in this stand-in; the call is counted.
+        /// Nothing is pending in this stand-in.
         /// </summary>
         public void SyncRendererForTest()
         {
-            SyncCount++;
         }
 
         /// <summary>
@@ -385,8 +353,6 @@ namespace SceneGraphRenderer
             {
                 graphics.Clear(BackgroundTopColor);
             }
-
-            IsDirty = false;
             return bitmap;
         }
 
@@ -409,32 +375,27 @@ namespace SceneGraphRenderer
         public void SetRenderSettings(RenderSettings settings)
         {
             m_renderSettings = settings ?? new RenderSettings();
-            IsDirty = true;
         }
 
         public void SetRenderMode(RenderMode renderMode)
         {
             RenderMode = renderMode;
-            IsDirty = true;
         }
 
         public void SetCameraProjectionMode(EViewProjectionMode mode)
         {
             ProjectionMode = mode;
-            IsDirty = true;
         }
 
         public void SetCameraWithSettings(ICameraSettings settings)
         {
             CameraSettings = settings;
-            IsDirty = true;
         }
 
         public void Resize(int width, int height)
         {
             Width = width;
             Height = height;
-            IsDirty = true;
         }
 
         public void SetBackgroundGradientTopColor(Color color)
@@ -447,9 +408,11 @@ namespace SceneGraphRenderer
             BackgroundBottomColor = color;
         }
 
+        /// <summary>
+        /// This stand-in draws only on capture: nothing to do.
+        /// </summary>
         public void Dirty()
         {
-            IsDirty = true;
         }
 
         #endregion
@@ -482,14 +445,12 @@ namespace SceneGraphRenderer
                 else
                 {
                     m_visibleOccurrenceIds.Add(id);
-                    if (IncludeBodyOccurrencesWhenApplyingShow && children.TryGetValue(id, out var direct))
+                    if (m_includeBodyOccurrencesWhenApplyingShow && children.TryGetValue(id, out var direct))
                     {
                         m_visibleOccurrenceIds.UnionWith(direct.OfType<ICadBodyOccurrence>().Select(o => ((ICadOccurrence)o).Id));
                     }
                 }
             }
-
-            IsDirty |= redraw;
         }
 
         public void HideThenShowObjects(List<int> hideIds, List<int> showIds, bool redraw, EHideShowMode showMode)
@@ -500,7 +461,7 @@ namespace SceneGraphRenderer
 
         public void IncludeBodyOccurrencesWithPartOccurrencesWhenApplyingShow(bool include)
         {
-            IncludeBodyOccurrencesWhenApplyingShow = include;
+            m_includeBodyOccurrencesWhenApplyingShow = include;
         }
 
         #endregion
@@ -523,8 +484,6 @@ namespace SceneGraphRenderer
                     m_animationCoordinateSystems.Remove(id);
                 }
             }
-
-            IsDirty = true;
         }
 
         public void SetPlacements(List<int> occurrenceIds, List<Matrix4x4> placements)
@@ -554,13 +513,11 @@ namespace SceneGraphRenderer
         public void SetClippingPlanes(List<Plane3d> planes)
         {
             m_clippingPlanes = new List<Plane3d>(planes);
-            IsDirty = true;
         }
 
         public void SetBoxClippingPlaneInfo(ClippingPlaneInfo info)
         {
             BoxClippingPlaneInfo = info;
-            IsDirty = true;
         }
 
         /// <summary>
@@ -570,7 +527,6 @@ namespace SceneGraphRenderer
         {
             BoxClippingPlaneInfo = null;
             Array.Clear(m_clippingPlaneEnabled, 0, m_clippingPlaneEnabled.Length);
-            IsDirty = true;
         }
 
         public bool ClippingPlaneIsEnabled(int planeIndex)
@@ -581,7 +537,6 @@ namespace SceneGraphRenderer
         public void SetClippingPlaneEnabled(int planeIndex, bool enabled)
         {
             m_clippingPlaneEnabled[planeIndex] = enabled;
-            IsDirty = true;
         }
 
         #endregion
@@ -636,8 +591,6 @@ namespace SceneGraphRenderer
                     target.Remove(occurrenceIds[i]);
                 }
             }
-
-            IsDirty = true;
         }
 
         #endregion

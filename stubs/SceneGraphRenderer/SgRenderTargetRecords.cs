@@ -42,21 +42,15 @@ namespace SceneGraphRenderer
         /// <summary>
         /// Constructor.
         /// </summary>
-        public SgHighlight(int id, EHighlightMode mode, EHighlightStyle style, ICadProduct product)
+        public SgHighlight(int id, EHighlightMode mode)
         {
             Id = id;
             Mode = mode;
-            Style = style;
-            Product = product;
         }
 
         public int Id { get; }
 
         public EHighlightMode Mode { get; }
-
-        public EHighlightStyle Style { get; }
-
-        public ICadProduct Product { get; }
     }
 
     /// <summary>
@@ -99,28 +93,12 @@ namespace SceneGraphRenderer
     }
 
     /// <summary>
-    /// The arguments of the last Prepare/UpdateSceneGraphStateForImageCapture call.
+    /// The image size of the last Prepare/UpdateSceneGraphStateForImageCapture call.
     /// </summary>
     public class SgImageCaptureSettings
     {
-        public bool RestoreDefaultColors { get; set; }
-
         public int Width { get; set; }
 
         public int Height { get; set; }
-
-        public ERenderMode ScreenMode { get; set; }
-
-        public Color BackgroundColor { get; set; }
-
-        public Color CrossSectionCapColor { get; set; }
-
-        public RenderMode RenderMode { get; set; }
-
-        public bool PmiInFront { get; set; }
-
-        public ReducedPointFont PointFont { get; set; }
-
-        public bool RemoveUndesiredIllustrationLines { get; set; }
     }
 }

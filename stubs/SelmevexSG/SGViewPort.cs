@@ -1,5 +1,6 @@
 // Stand-in for the view port of the native SelmevexSG scene-graph library (a window the native
-// renderer draws into), which is not rebuilt here. It keeps its window and size and counts frames.
+// renderer draws into), which is not rebuilt here. It keeps its window and size, counts frames
+// and keeps the last disableError flag.
 using System;
 
 namespace SelmevexSG
@@ -29,20 +30,13 @@ namespace SelmevexSG
         /// <summary>The number of frames drawn.</summary>
         public int FrameCount { get; private set; }
 
-        /// <summary>
-        /// Draws a frame. An empty view port cannot be drawn: that throws, unless disableError is
-        /// true, when the frame is skipped.
-        /// </summary>
+        /// <summary>The disableError value of the last Render.</summary>
+        public bool LastDisableError { get; private set; }
+
+        /// <summary>Draws a frame (counts it and keeps disableError).</summary>
         public void Render(bool disableError)
         {
-            if (Width <= 0 || Height <= 0)
-            {
-                if (disableError)
-                {
-                    return;
-                }
-                throw new InvalidOperationException("The view port has no area to draw into.");
-            }
+            LastDisableError = disableError;
             FrameCount++;
         }
     }

@@ -19,13 +19,10 @@ namespace Selmevex.Core.Framework.Documents
             get { return m_instances; }
         }
 
-        /// <summary>Adds an instance once.</summary>
+        /// <summary>Adds an instance.</summary>
         public void AddInstance(ICadInstance instance)
         {
-            if (instance != null && !m_instances.Contains(instance))
-            {
-                m_instances.Add(instance);
-            }
+            m_instances.Add(instance);
         }
 
         /// <summary>Removes an instance; false when it was not in the assembly.</summary>

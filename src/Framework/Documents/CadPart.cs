@@ -58,13 +58,10 @@ namespace Selmevex.Core.Framework.Documents
             }
         }
 
-        /// <summary>Adds a body once.</summary>
+        /// <summary>Adds a body.</summary>
         public void AddBody(ICadBody body)
         {
-            if (body != null && !m_bodies.Contains(body))
-            {
-                m_bodies.Add(body);
-            }
+            m_bodies.Add(body);
         }
 
         public PartMesh GetMesh()
@@ -77,18 +74,11 @@ namespace Selmevex.Core.Framework.Documents
             return m_sharableMesh;
         }
 
-        /// <summary>Sets a sharable mesh with standard controls; the pid follows the largest face id.</summary>
-        public void SetMesh(PartMesh mesh)
-        {
-            var controls = new MeshControls();
-            SetMesh(controls.MakeProcessKey(0.0), mesh, controls, mesh == null ? 0 : mesh.GetLargestFaceId() + 1, true);
-        }
-
         /// <summary>Sets the mesh made under a key, the part's id and whether the mesh is shared; the box follows the mesh.</summary>
         public void SetMesh(string processKey, PartMesh mesh, MeshControls controls, uint pid, bool sharable)
         {
             m_mesh = mesh;
-            m_sharableMesh = sharable && mesh != null ? new CadSharableMeshData(processKey, mesh, controls) : null;
+            m_sharableMesh = sharable && mesh != null ? new CadSharableMeshData(mesh) : null;
             Pid = pid;
             VizSignature = null;
             BBox.Set(mesh?.GetBBox());

@@ -19,26 +19,17 @@ namespace Selmevex.Core.Framework.Documents
         public EViewProjectionMode Projection { get; set; } = EViewProjectionMode.Perspective;
 
         /// <summary>
-        /// Blends two cameras: eye and target linearly, up linearly and normalised; t = 0 gives a,
-        /// t = 1 gives b. The projection is a's until t reaches 1.
+        /// Blends two cameras: eye, target and up linearly; t = 0 gives a, t = 1 gives b.
+        /// The projection is a's.
         /// </summary>
         public static CameraSettings LerpCameraSettings(ICameraSettings a, ICameraSettings b, double t)
         {
-            var up = Lerp(a.Up, b.Up, t);
-            if (up.Length() > 0.0)
-            {
-                up.NormalizeInPlace();
-            }
-            else
-            {
-                up = new Vector3d(a.Up);
-            }
             return new CameraSettings
             {
                 Eye = Lerp(a.Eye, b.Eye, t),
                 Target = Lerp(a.Target, b.Target, t),
-                Up = up,
-                Projection = t < 1.0 ? a.Projection : b.Projection
+                Up = Lerp(a.Up, b.Up, t),
+                Projection = a.Projection
             };
         }
 

@@ -14,7 +14,7 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>Creates a query from its condition.</summary>
         public EntityQuery(Func<ICadOccurrence, bool> matches)
         {
-            m_matches = matches ?? throw new ArgumentNullException(nameof(matches));
+            m_matches = matches;
         }
 
         /// <summary>The occurrences of the product that match.</summary>

@@ -22,11 +22,11 @@ namespace Selmevex.Core.Framework.Documents
         internal static HashSet<ICadEntity> GetUnionOfRawViewEntities(ICadProduct product, IEnumerable<IFingerprint> entitiesToShow, IEnumerable<EntityQuery> queries, Dictionary<int, ICadOccurrence[]> cache)
         {
             var result = new HashSet<ICadEntity>();
-            foreach (var fingerprint in entitiesToShow ?? Enumerable.Empty<IFingerprint>())
+            foreach (var fingerprint in entitiesToShow)
             {
                 result.UnionWith(Resolve(product, fingerprint, cache));
             }
-            foreach (var query in queries ?? Enumerable.Empty<EntityQuery>())
+            foreach (var query in queries)
             {
                 result.UnionWith(query.Evaluate(product));
             }

@@ -54,21 +54,21 @@ namespace Selmevex.Core.Framework.Documents
 
         /// <summary>
         /// The view's colours resolved to part occurrences (an override of an assembly colours the
-        /// parts under it; later overrides win); null when the view has none. With visibleOnly only
-        /// the part occurrences the view shows are kept.
+        /// parts under it; later overrides win); null when the view has none. visibleOnly is not used
+        /// by this model.
         /// </summary>
         public static Dictionary<ICadOccurrence, Color4f> BuildNewColorOverrideMap(ICadDocument document, INamedView view, bool visibleOnly)
         {
-            return BuildOverrideMap(document, view, view.ColorOverrides, visibleOnly);
+            return BuildOverrideMap(document, view.ColorOverrides);
         }
 
         /// <summary>As BuildNewColorOverrideMap, for the view's opacities.</summary>
         public static Dictionary<ICadOccurrence, float> BuildNewOpacityOverrideMap(ICadDocument document, INamedView view, bool visibleOnly)
         {
-            return BuildOverrideMap(document, view, view.OpacityOverrides, visibleOnly);
+            return BuildOverrideMap(document, view.OpacityOverrides);
         }
 
-        private static Dictionary<ICadOccurrence, T> BuildOverrideMap<T>(ICadDocument document, INamedView view, IDictionary<IFingerprint, T> overrides, bool visibleOnly)
+        private static Dictionary<ICadOccurrence, T> BuildOverrideMap<T>(ICadDocument document, IDictionary<IFingerprint, T> overrides)
         {
             if (overrides == null || overrides.Count == 0)
             {
@@ -76,7 +76,6 @@ namespace Selmevex.Core.Framework.Documents
             }
             var product = document.GetProduct();
             var cache = new Dictionary<int, ICadOccurrence[]>();
-            var evaluated = visibleOnly ? new EvaluatedNamedView(product, view, cache) : null;
             var parts = product.Occurrences.OfType<ICadPartOccurrence>().ToList();
             var map = new Dictionary<ICadOccurrence, T>();
             foreach (var item in overrides)
@@ -85,10 +84,7 @@ namespace Selmevex.Core.Framework.Documents
                 {
                     foreach (var part in parts.Where(p => IsSelfOrAncestor(named, p)))
                     {
-                        if (evaluated == null || evaluated.IsOccurrenceVisible(part))
-                        {
-                            map[part] = item.Value;
-                        }
+                        map[part] = item.Value;
                     }
                 }
             }

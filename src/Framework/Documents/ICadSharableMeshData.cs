@@ -1,5 +1,4 @@
 using Selmevex.Core.Framework.Primitives.Mesh;
-using Selmevex.Core.Framework.Utility.Loader;
 
 namespace Selmevex.Core.Framework.Documents
 {
@@ -13,25 +12,17 @@ namespace Selmevex.Core.Framework.Documents
     }
 
     /// <summary>
-    /// A shared mesh with its process key and controls.
+    /// A shared mesh.
     /// </summary>
     public class CadSharableMeshData : ICadSharableMeshData
     {
         private readonly PartMesh m_mesh;
 
         /// <summary>Creates shared mesh data.</summary>
-        public CadSharableMeshData(string processKey, PartMesh mesh, MeshControls controls)
+        public CadSharableMeshData(PartMesh mesh)
         {
-            ProcessKey = processKey;
             m_mesh = mesh;
-            Controls = controls;
         }
-
-        /// <summary>The key the mesh was made under.</summary>
-        public string ProcessKey { get; }
-
-        /// <summary>The controls the mesh was made with.</summary>
-        public MeshControls Controls { get; }
 
         public PartMesh GetMesh()
         {

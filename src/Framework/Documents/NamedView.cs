@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Toolkits;
 using Selmevex.Core.Framework.Utility.Math;
@@ -100,7 +98,7 @@ namespace Selmevex.Core.Framework.Documents
 
         /// <summary>
         /// A copy (same id) whose eye, target, up and planes are moved by the fully resolved
-        /// transform of the occurrence, looked up by id in the product; null leaves them unmoved.
+        /// transform of the occurrence; null leaves them unmoved. The product is not used by this model.
         /// </summary>
         public INamedView TransformWithRespectToOwnerOccurrence(ICadOccurrence ownerOccurrence, ICadProduct product)
         {
@@ -115,7 +113,10 @@ namespace Selmevex.Core.Framework.Documents
                 Projection = Projection,
                 ClippingPlaneInfo = CopyInfo(ClippingPlaneInfo)
             };
-            copy.ClippingPlanes.AddRange(ClippingPlanes);
+            foreach (var plane in ClippingPlanes)
+            {
+                copy.ClippingPlanes.Add(new Plane3d(plane.PointOnPlane, plane.NormalVector));
+            }
             copy.m_entitiesToShow.AddRange(m_entitiesToShow);
             copy.Queries.AddRange(Queries);
             copy.m_sectionCapGeometry.AddRange(m_sectionCapGeometry);
@@ -132,13 +133,11 @@ namespace Selmevex.Core.Framework.Documents
                 copy.OpacityOverrides.Add(item.Key, item.Value);
             }
 
-            var occurrence = ownerOccurrence == null ? null
-                : product?.Occurrences.FirstOrDefault(o => o.Id == ownerOccurrence.Id) ?? ownerOccurrence;
-            if (occurrence == null)
+            if (ownerOccurrence == null)
             {
                 return copy;
             }
-            var m = occurrence.GetFullyResolvedTransform();
+            var m = ownerOccurrence.GetFullyResolvedTransform();
             copy.Eye = m.TransformPosition(Eye);
             copy.Target = m.TransformPosition(Target);
             copy.Up = TransformDirection(m, Up);
@@ -168,12 +167,7 @@ namespace Selmevex.Core.Framework.Documents
 
         private static int NewViewId(ICadDocument document)
         {
-            var product = document?.GetProduct() as CadProduct;
-            if (product == null)
-            {
-                throw new ArgumentException("A view needs a document with a CadProduct.", nameof(document));
-            }
-            return product.NewId();
+            return ((CadProduct)document.GetProduct()).NewId();
         }
     }
 }

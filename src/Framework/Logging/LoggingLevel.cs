@@ -6,12 +6,6 @@ namespace Selmevex.Core.Framework.Logging
     public enum LoggingLevel
     {
         /// <summary>Developer detail.</summary>
-        Debug,
-        /// <summary>Information.</summary>
-        Info,
-        /// <summary>Something unexpected that was handled.</summary>
-        Warning,
-        /// <summary>A failure.</summary>
-        Error
+        Debug
     }
 }

@@ -5,7 +5,7 @@ using Selmevex.Core.Framework.Utility.Math;
 namespace Selmevex.Core.Framework.Primitives
 {
     /// <summary>
-    /// Finds coordinates with bitwise-equal components.
+    /// Finds coordinates with bitwise-equal components (-0 and 0 count as equal).
     /// </summary>
     internal static class CoordsWelder
     {
@@ -33,6 +33,10 @@ namespace Selmevex.Core.Framework.Primitives
 
         private static int Bits(float value)
         {
+            if (value == 0f)
+            {
+                value = 0f;
+            }
             return BitConverter.ToInt32(BitConverter.GetBytes(value), 0);
         }
     }

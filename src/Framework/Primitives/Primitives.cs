@@ -95,10 +95,6 @@ namespace Selmevex.Core.Framework.Primitives
                     var entries = new List<Entry>(list.Count);
                     foreach (var k in list)
                     {
-                        if (withNormals && k >= normalMap.Length)
-                        {
-                            throw new InvalidOperationException("Vertex " + k + " has no normal.");
-                        }
                         entries.Add(new Entry(withNormals ? normalMap[k] : -1, vertexMap[k]));
                     }
                     lists.Add(entries);

@@ -13,9 +13,6 @@ namespace Selmevex.Core.Framework.Toolkits
         /// <summary>The id of the owner component.</summary>
         int OwnerId { get; }
 
-        /// <summary>The face pid of the pick, -1 for none.</summary>
-        int FacePid { get; }
-
         /// <summary>The pid of the picked object.</summary>
         int Pid { get; }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 
 namespace Selmevex.Core.Framework.Documents.Animation
 {
@@ -11,46 +10,31 @@ namespace Selmevex.Core.Framework.Documents.Animation
     {
         private readonly IAnimationTarget m_target;
         private readonly IUiTimer m_timer;
-        private readonly Stopwatch m_stopwatch = new Stopwatch();
         private IEvaluatedAnimationSequence m_sequence;
         private int m_lastFrameIndex;
 
         /// <summary>Creates an engine for a target and a timer.</summary>
         public AnimationEngine(IAnimationTarget target, IUiTimer timer)
         {
-            m_target = target ?? throw new ArgumentNullException(nameof(target));
-            m_timer = timer ?? throw new ArgumentNullException(nameof(timer));
-            GetCurrentPlayDurationSeconds = () => m_stopwatch.Elapsed.TotalSeconds;
+            m_target = target;
+            m_timer = timer;
         }
 
-        /// <summary>The play time in seconds; by default the wall-clock time since Play.</summary>
+        /// <summary>The play time in seconds.</summary>
         public Func<double> GetCurrentPlayDurationSeconds { get; set; }
 
-        /// <summary>Starts playing a sequence (a sequence still playing is stopped, unsuccessful).</summary>
+        /// <summary>Starts playing a sequence.</summary>
         public void Play(IEvaluatedAnimationSequence sequence)
         {
-            if (sequence == null)
-            {
-                throw new ArgumentNullException(nameof(sequence));
-            }
-            if (m_sequence != null)
-            {
-                Finish(false);
-            }
             m_sequence = sequence;
             m_lastFrameIndex = -1;
             m_target.StartAnimation(sequence);
             m_timer.Tick += OnTick;
-            m_stopwatch.Restart();
             m_timer.Start();
         }
 
         private void OnTick(object sender, EventArgs e)
         {
-            if (m_sequence == null)
-            {
-                return;
-            }
             var frames = m_sequence.Frames;
             var playTime = GetCurrentPlayDurationSeconds();
             var spanStart = 0.0;
@@ -67,7 +51,7 @@ namespace Selmevex.Core.Framework.Documents.Animation
             {
                 Update(frames.Count - 1, frames[frames.Count - 1].Time);
             }
-            Finish(true);
+            Finish();
         }
 
         private void Update(int frameIndex, double time)
@@ -79,13 +63,12 @@ namespace Selmevex.Core.Framework.Documents.Animation
             m_target.UpdateAnimation(frames[frameIndex], time, endFrame, seekRequired);
         }
 
-        private void Finish(bool successful)
+        private void Finish()
         {
             m_timer.Stop();
             m_timer.Tick -= OnTick;
-            m_stopwatch.Stop();
             m_sequence = null;
-            m_target.StopAnimation(successful);
+            m_target.StopAnimation(true);
         }
     }
 }

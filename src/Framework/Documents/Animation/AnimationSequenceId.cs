@@ -5,28 +5,22 @@ namespace Selmevex.Core.Framework.Documents.Animation
     /// </summary>
     public sealed class AnimationSequenceId
     {
+        private readonly int m_value;
+
         /// <summary>Creates an id.</summary>
         public AnimationSequenceId(int value)
         {
-            Value = value;
+            m_value = value;
         }
-
-        /// <summary>The value.</summary>
-        public int Value { get; }
 
         public override bool Equals(object obj)
         {
-            return obj is AnimationSequenceId other && other.Value == Value;
+            return obj is AnimationSequenceId other && other.m_value == m_value;
         }
 
         public override int GetHashCode()
         {
-            return Value;
-        }
-
-        public override string ToString()
-        {
-            return Value.ToString();
+            return m_value;
         }
     }
 }

@@ -5,21 +5,12 @@ namespace Selmevex.Core.Framework.Documents.Script
     /// </summary>
     public interface ICadScriptDocument : IDocument
     {
-        /// <summary>The script text.</summary>
-        string ScriptText { get; }
     }
 
     /// <summary>
-    /// A script document holding its text.
+    /// A script document.
     /// </summary>
     public class CadScriptDocument : ICadScriptDocument
     {
-        /// <summary>Creates a script document.</summary>
-        public CadScriptDocument(string scriptText)
-        {
-            ScriptText = scriptText;
-        }
-
-        public string ScriptText { get; }
     }
 }

@@ -19,13 +19,7 @@ namespace Selmevex.Core.Framework.Logging.Documents
         /// </summary>
         public IReadOnlyList<LogEntry> Entries
         {
-            get
-            {
-                lock (m_entries)
-                {
-                    return m_entries.ToArray();
-                }
-            }
+            get { return m_entries.ToArray(); }
         }
 
         /// <summary>
@@ -33,10 +27,7 @@ namespace Selmevex.Core.Framework.Logging.Documents
         /// </summary>
         public void Log(LoggingLevel level, string category, string text)
         {
-            lock (m_entries)
-            {
-                m_entries.Add(new LogEntry(level, category, text));
-            }
+            m_entries.Add(new LogEntry(level, category, text));
         }
     }
 

@@ -22,8 +22,6 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     /// </summary>
     public enum EHighlightMode
     {
-        /// <summary>Highlights the occurrence and all its children.</summary>
-        SelectParentAndAllChildren,
         /// <summary>Clears the highlight of the occurrence and all its children.</summary>
         DeselectParentAndAllChildren
     }

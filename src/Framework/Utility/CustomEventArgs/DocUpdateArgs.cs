@@ -8,12 +8,12 @@ namespace Selmevex.Core.Framework.Utility.CustomEventArgs
     /// </summary>
     public class DocUpdateArgs : EventArgs
     {
-        /// <summary>Creates the arguments; a null id list becomes empty.</summary>
+        /// <summary>Creates the arguments.</summary>
         public DocUpdateArgs(DocUpdateType updateType, int? ownerId, List<int> entityIds)
         {
             UpdateType = updateType;
             OwnerId = ownerId;
-            EntityIds = entityIds ?? new List<int>();
+            EntityIds = entityIds;
         }
 
         /// <summary>What changed.</summary>

@@ -18,10 +18,6 @@ namespace Selmevex.Core.Framework.Utility.Math
         /// <summary>Creates a matrix from 16 values in row-major order.</summary>
         public Matrix4x4(params double[] rowMajor)
         {
-            if (rowMajor == null || rowMajor.Length != 16)
-            {
-                throw new ArgumentException("A matrix needs 16 values.", nameof(rowMajor));
-            }
             Array.Copy(rowMajor, m_values, 16);
         }
 
