@@ -135,6 +135,28 @@ namespace Selmevex.Render.Tests
         }
 
         [Fact]
+        public void GenerateImage_OfViewOfTheRootAssembly_ShowsEveryOccurrenceUnderIt()
+        {
+            var target = FreshTarget(4413);
+            var document = TestModel.CubeDocument(out var part, out _);
+            var product = document.GetProduct();
+            var second = product.CreateCadInstance();
+            second.ReferencedEntity = part;
+            product.RootAssembly.AddInstance(second);
+            part.AddBody(product.CreateCadBody());
+            product.RebuildOccurrenceTree();
+            var view = TestModel.AddView(document, "All", null);
+            view.AddEntityToShow(TestModel.Fingerprint(product.RootAssembly.Id));
+
+            using (var generator = Generator(document))
+            {
+                generator.GenerateImage(view).Dispose();
+            }
+
+            Assert.Equal(product.Occurrences.Select(o => o.Id).OrderBy(id => id), target.VisibleOccurrenceIds.OrderBy(id => id));
+        }
+
+        [Fact]
         public void GenerateImage_OfCurrentView_IsOrthographicAndShaded()
         {
             var target = FreshTarget(4404);

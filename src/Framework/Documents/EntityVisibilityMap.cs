@@ -11,7 +11,7 @@ namespace Selmevex.Core.Framework.Documents
     public static class EntityVisibilityMap
     {
         /// <summary>
-        /// The occurrences the fingerprints and queries name, as one set. The cache keeps the
+        /// The occurrences the fingerprints and queries name, with every occurrence under them, as one set. The cache keeps the
         /// occurrences of instances and components by their id between calls.
         /// </summary>
         public static HashSet<ICadEntity> GetUnionOfRawViewEntities(ICadDocument document, IEnumerable<IFingerprint> entitiesToShow, IEnumerable<EntityQuery> queries, Dictionary<int, ICadOccurrence[]> cache)
@@ -30,7 +30,20 @@ namespace Selmevex.Core.Framework.Documents
             {
                 result.UnionWith(query.Evaluate(product));
             }
+            result.UnionWith(product.Occurrences.Where(o => HasAncestorIn(o, result)).ToList());
             return result;
+        }
+
+        private static bool HasAncestorIn(ICadOccurrence occurrence, HashSet<ICadEntity> entities)
+        {
+            for (var o = occurrence.Parent; o != null; o = o.Parent)
+            {
+                if (entities.Contains(o))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
