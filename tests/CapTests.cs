@@ -285,6 +285,49 @@ namespace Selmevex.Render.Tests
             Assert.Equal(occurrenceCount, product.Occurrences.Count);
         }
 
+        [Fact]
+        public void AddHeavyWeightViewCaps_PartWithoutSharableMesh_IsLeftUncut()
+        {
+            var document = TestModel.CubeDocument(out var part, out var instance);
+            part.SetMesh("cube", TestModel.Cube(), new MeshControls(), 7, false);
+            TestModel.AddView(document, "Cut2", instance, TestModel.Plane(0, 0, 0, 0, 0, 1), TestModel.Plane(0.5, 0, 0, 1, 0, 0));
+
+            new CapTool(false, false).AddHeavyWeightViewCaps(document, Color.Red, false, true, new ProgressTracker());
+
+            Assert.Equal(new[] { instance }, document.GetProduct().RootAssembly.Instances);
+        }
+
+        [Fact]
+        public void AddHeavyWeightViewCaps_CutPointNormal_BlendsItsEdgesEndNormals()
+        {
+            var document = TestModel.CubeDocument(out var part, out var instance);
+            // Corners at z = -1 carry the normal (1, 0, 0), those at z = 1 the normal (0, 0, 1).
+            var cube = TestModel.Cube();
+            cube.NormalList.Clear();
+            cube.NormalList.Add(new Coords3f(1, 0, 0));
+            cube.NormalList.Add(new Coords3f(0, 0, 1));
+            for (var v = 0; v < cube.Vertex2NormalMap.Count; ++v)
+                cube.Vertex2NormalMap[v] = cube.PositionList[cube.Vertex2PositionMap[v]].z < 0 ? 0 : 1;
+            part.SetMesh("cube", cube, new MeshControls(), 7, true);
+            // The plane z = 0 cuts the side faces at mid-height; x = 5 misses the cube.
+            TestModel.AddView(document, "Cut2", instance, TestModel.Plane(0, 0, 0, 0, 0, 1), TestModel.Plane(5, 0, 0, 1, 0, 0));
+
+            new CapTool(false, false).AddHeavyWeightViewCaps(document, Color.Red, false, true, new ProgressTracker());
+
+            var mesh = Assert.Single(document.GetProduct().RootAssembly.Instances, i => i != instance).ReferencedPart.GetMesh();
+            var cutNormals = mesh.TriStripFaceList.Where(f => f.FacePid <= 6)
+                .SelectMany(f => f.StripData.SelectMany(s => s.vertexList))
+                .Where(v => System.Math.Abs(mesh.PositionList[mesh.Vertex2PositionMap[v]].z) < s_tolerance)
+                .Select(v => mesh.NormalList[mesh.Vertex2NormalMap[v]]).ToList();
+            Assert.NotEmpty(cutNormals);
+            Assert.All(cutNormals, n =>
+            {
+                var normal = new Vector3d(n.x, n.y, n.z);
+                normal.NormalizeInPlace();
+                Assert.Equal(new[] { System.Math.Sqrt(0.5), 0, System.Math.Sqrt(0.5) }, new[] { normal.X, normal.Y, normal.Z }, new ToleranceComparer());
+            });
+        }
+
         // Helpers.
 
         /// <summary>

@@ -712,7 +712,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         {
             var additionInstancesCreated = new List<ICadInstance>();
             var sharableMesh = partOccurrence.ReferencedPart.GetSharableMesh();
-            if (sharableMesh == null) return null;
+            if (sharableMesh == null) return additionInstancesCreated;
 
             // The cap geometry is computed in world space. The inverse of this transform later
             // brings it back into the part's local space, where the new mesh lives.
