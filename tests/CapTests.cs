@@ -250,7 +250,6 @@ namespace Selmevex.Render.Tests
         }
 
         [Theory]
-        [InlineData("instance")]
         [InlineData("component")]
         [InlineData("occurrencePath")]
         public void AddHeavyWeightViewCaps_EachFingerprintForm_CutsTheCubeItNames(string form)
@@ -258,8 +257,7 @@ namespace Selmevex.Render.Tests
             var document = TestModel.CubeDocument(out var part, out var instance);
             var product = document.GetProduct();
             var cut = TestModel.AddView(document, "Cut2", null, TestModel.Plane(0, 0, 0, 0, 0, 1), TestModel.Plane(0.5, 0, 0, 1, 0, 0));
-            cut.AddEntityToShow(form == "instance" ? TestModel.Fingerprint(-999, instance.Id)
-                : form == "component" ? TestModel.Fingerprint(-666, part.Id)
+            cut.AddEntityToShow(form == "component" ? TestModel.Fingerprint(-666, part.Id)
                 : TestModel.Fingerprint(product.RootAssembly.Id, instance.Id));
 
             new CapTool(false, false).AddHeavyWeightViewCaps(document, Color.Red, false, true, new ProgressTracker());

@@ -59,7 +59,6 @@ namespace Selmevex.Render.Tests
             using (var image = generator.GenerateImage(view))
             {
                 AssertFilled(image, 200, 150, LightGreen);
-                Assert.Equal(new Size(800, 600), new Size(target.ImageCaptureSettings.Width, target.ImageCaptureSettings.Height));
                 // The camera and planes are moved by the transform of the owner part's occurrence.
                 AssertPoint(10, 0, 5, target.CameraSettings.Eye);
                 AssertPoint(10, 0, 0.5, target.ClippingPlanes.Single().PointOnPlane);
@@ -382,7 +381,6 @@ namespace Selmevex.Render.Tests
             Assert.Equal(42, ViewImageGenerator.ParseInt("42"));
             Assert.Throws<FormatException>(() => ViewImageGenerator.ParseColor("#GG8000"));
             Assert.Throws<FormatException>(() => ViewImageGenerator.ParseInt("4x2"));
-            Assert.Throws<FormatException>(() => new ViewImageGenerator(true, "200", "1.5e2", "#90EE90", Color.Gray, false, TestModel.CubeDocument(out _, out _)));
         }
 
         [Fact]

@@ -19,15 +19,7 @@ namespace SceneGraphRenderer
         /// </summary>
         public BrowserOffScreen(bool showDevTools, int remoteDebuggingPort)
         {
-            ShowDevTools = showDevTools;
-            RemoteDebuggingPort = remoteDebuggingPort;
         }
-
-        /// <summary>Whether developer tools were asked for.</summary>
-        public bool ShowDevTools { get; }
-
-        /// <summary>The remote debugging port, 0 for none.</summary>
-        public int RemoteDebuggingPort { get; }
 
         /// <summary>Whether WaitForBrowserToLoad was called.</summary>
         public bool IsLoaded { get; private set; }

@@ -40,11 +40,6 @@ namespace SceneGraphRenderer
             {
                 return Number;
             }
-
-            public override string ToString()
-            {
-                return Number.ToString();
-            }
         }
 
         /// <summary>

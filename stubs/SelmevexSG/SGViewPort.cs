@@ -30,13 +30,9 @@ namespace SelmevexSG
         /// <summary>The number of frames drawn.</summary>
         public int FrameCount { get; private set; }
 
-        /// <summary>The disableError value of the last Render.</summary>
-        public bool LastDisableError { get; private set; }
-
-        /// <summary>Draws a frame (counts it and keeps disableError).</summary>
+        /// <summary>Draws a frame (counts it).</summary>
         public void Render(bool disableError)
         {
-            LastDisableError = disableError;
             FrameCount++;
         }
     }
