@@ -37,14 +37,7 @@ namespace Selmevex.Core.Framework.Documents
 
         public bool IsOccurrenceVisible(ICadOccurrence occurrence)
         {
-            for (var o = occurrence; o != null; o = o.Parent)
-            {
-                if (m_shown.Contains(o))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return m_shown.Contains(occurrence);
         }
 
         public Matrix4x4 GetPlacement(ICadOccurrence occurrence)
