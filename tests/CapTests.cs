@@ -39,6 +39,37 @@ namespace Selmevex.Render.Tests
         }
 
         [Fact]
+        public void CutOutline_Version1_TwoSegmentsNearACorner_FollowsTheStraighterFartherOne()
+        {
+            // Each triangle (p, -1), (p, 1), (2q - p, 1) is cut by z = 0 in the segment p to q, in
+            // this order. The unit square's side from (1, 0) on starts 5e-5 away; a stray segment
+            // that turns back starts 4.5e-5 away and is scanned after it.
+            var segments = new double[][]
+            {
+                new[] { 0, 0, 1, 0.0 }, new[] { 1, 5e-5, 1, 1 }, new[] { 1 - 4.5e-5, 0, 0.5, -0.3 },
+                new[] { 1, 1, 0, 1.0 }, new[] { 0, 1, 0, 0.0 },
+            };
+            var mesh = new PartMesh { PartMeshType = PartMeshType.BRep };
+            var face = new TriStripFace { FacePid = 1 };
+            foreach (var s in segments)
+            {
+                var strip = new TriStrip();
+                foreach (var corner in new[] { new Vector3d(s[0], s[1], -1), new Vector3d(s[0], s[1], 1), new Vector3d(2 * s[2] - s[0], 2 * s[3] - s[1], 1) })
+                {
+                    strip.vertexList.Add(mesh.Vertex2PositionMap.Count);
+                    mesh.Vertex2PositionMap.Add(mesh.PositionList.Count);
+                    mesh.PositionList.Add(new Coords3f(corner));
+                }
+                face.StripData.Add(strip);
+            }
+            mesh.AddFace(face);
+
+            var capInData = new CapPartVersion1().BuildCapPolygonsForCurrentMesh(mesh, new Matrix4x4(), new Vector3d(0, 0, 1), 0, 0, 1, 0);
+
+            Assert.Equal(1.0, System.Math.Abs(ShoelaceAreaXY(Assert.Single(capInData.polygons))), 6);
+        }
+
+        [Fact]
         public void CutOutline_DirectedEdgeUsedTwice_Version2GivesNullAndCapToolFallsBackToVersion1()
         {
             var document = TestModel.CubeDocument(out var part, out var instance);

@@ -167,7 +167,6 @@ public class CapPartVersion1 : ICapPart
                             item.nextIndex = 1;
                             item.curLength = num5;
                             item.nextLength = num6;
-                            item.candidate = true;
                             triangle2 = item;
                         }
                         else if (num6 < num5)
@@ -177,13 +176,13 @@ public class CapPartVersion1 : ICapPart
                             item.nextIndex = 0;
                             item.curLength = num6;
                             item.nextLength = num5;
-                            item.candidate = true;
                             triangle2 = item;
                         }
                     }
                     if (triangle2 != null)
                     {
                         list.Add(triangle2);
+                        triangle2.candidate = true;
                         flag = true;
                     }
                 }
