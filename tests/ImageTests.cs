@@ -408,6 +408,8 @@ namespace Selmevex.Render.Tests
             frames[1].EntitiesToShow.Add(cube);
             var moveTo = new OccurrencePlacement { Placement = Translation(2, 0, 0), CoordinateSystem = Translation(0, 0, 5) };
             frames[0].PlacementData.Add(new AnimationPlacementItem { Occurrence = cube, PlacementFrom = new OccurrencePlacement(), PlacementTo = moveTo });
+            // The second frame moves nothing and has no placement data at all.
+            frames[1].PlacementData = null;
             // The last frame takes no time: its update puts the cube where it moves to.
             var lastTo = new OccurrencePlacement { Placement = Translation(6, 0, 0) };
             frames[2].PlacementData.Add(new AnimationPlacementItem { Occurrence = cube, PlacementFrom = moveTo, PlacementTo = lastTo });

@@ -422,7 +422,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 {
                     m_owner.m_renderImageGeneratorTool.HideEntities(startFrame.EntitiesToHide);
                     m_owner.m_renderImageGeneratorTool.ShowEntities(startFrame.EntitiesToShow);
-                    foreach (var occurrenceByMatrix in startFrame.PlacementData)
+                    foreach (var occurrenceByMatrix in startFrame.PlacementData ?? Enumerable.Empty<AnimationPlacementItem>())
                     {
                         m_owner.m_renderImageGeneratorTool.SetCoordinateSystem(occurrenceByMatrix.Occurrence.Id, occurrenceByMatrix.PlacementTo.CoordinateSystem);
                     }
