@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using Selmevex.Core.Framework.CommandSets;
@@ -298,13 +299,25 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             {
                 // The bitmap must not be null; GenerateImage may return null only for some
                 // callers, so this path throws in that case.
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
-                    IntPtr.Zero,
-                    System.Windows.Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
+                var hBitmap = bitmap.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero,
+                        System.Windows.Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    // The bitmap source holds its own copy of the pixels, so the GDI handle is freed.
+                    DeleteObject(hBitmap);
+                }
             }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Returns a JPEG image of the given view as a byte array.
