@@ -270,6 +270,7 @@ namespace Selmevex.Render.Tests
             Assert.Equal(TestModel.OccurrenceOf(part).Id, result.ObjectId);
             Assert.Equal(part.Id, result.OwnerId);
             Assert.Equal(1, result.Pid);
+            Assert.Equal(new Point(10, 20), renderer.LastPickPosition);
         }
 
         [Theory]

@@ -41,7 +41,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 // signal no selection.
                 if (pickMode != EPickMode.ePickMode_none)
                 {
-                    PickInfo pickInfo = renderTaget.PickObject(pickMode);
+                    PickInfo pickInfo = renderTaget.PickObject(pickMode, x, y);
 
                     outputArgs.Type = pickInfo.Type;
                     outputArgs.ObjectId = pickInfo.ObjectId;

@@ -156,6 +156,9 @@ namespace SceneGraphRenderer
         /// <summary>The last drag a mouse up ended.</summary>
         public SgCameraDrag LastCameraDrag { get; private set; }
 
+        /// <summary>The window position of the last pick.</summary>
+        public Point LastPickPosition { get; private set; }
+
         /// <summary>The image size of the last image capture preparation or update.</summary>
         public SgImageCaptureSettings ImageCaptureSettings { get; private set; }
 
@@ -211,11 +214,12 @@ namespace SceneGraphRenderer
         }
 
         /// <summary>
-        /// Returns the first visible part occurrence of the scene, with the pid of its part's first face
-        /// (-1 without faces); an empty pick when there is none.
+        /// Keeps the position, and returns the first visible part occurrence of the scene, with the pid of
+        /// its part's first face (-1 without faces); an empty pick when there is none.
         /// </summary>
-        public PickInfo PickObject(EPickMode pickMode)
+        public PickInfo PickObject(EPickMode pickMode, int x, int y)
         {
+            LastPickPosition = new Point(x, y);
             var result = new PickInfo();
             if (pickMode == EPickMode.ePickMode_none)
             {

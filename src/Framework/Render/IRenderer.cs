@@ -36,9 +36,9 @@ namespace Selmevex.Core.Framework
         void HighlightObject(int id, EHighlightMode mode, EHighlightStyle style, ICadProduct product);
 
         /// <summary>
-        /// Picks the object under the current pick position.
+        /// Picks the object under the given position of the window.
         /// </summary>
-        PickInfo PickObject(EPickMode pickMode);
+        PickInfo PickObject(EPickMode pickMode, int x, int y);
 
         #endregion
 
