@@ -55,17 +55,17 @@ public class CapPartVersion1 : ICapPart
         /// </summary>
         private void CalcNormal()
         {
-            Vector3d vector3d = new Vector3d();
-            Vector3d vector3d2 = new Vector3d();
-            vector3d.X = c1.x - c0.x;
-            vector3d.Y = c1.y - c0.y;
-            vector3d.Z = c1.z - c0.z;
-            vector3d.NormalizeInPlace();
-            vector3d2.X = c2.x - c0.x;
-            vector3d2.Y = c2.y - c0.y;
-            vector3d2.Z = c2.z - c0.z;
-            vector3d2.NormalizeInPlace();
-            normal = vector3d.Cross(vector3d2);
+            Vector3d side1 = new Vector3d();
+            Vector3d side2 = new Vector3d();
+            side1.X = c1.x - c0.x;
+            side1.Y = c1.y - c0.y;
+            side1.Z = c1.z - c0.z;
+            side1.NormalizeInPlace();
+            side2.X = c2.x - c0.x;
+            side2.Y = c2.y - c0.y;
+            side2.Z = c2.z - c0.z;
+            side2.NormalizeInPlace();
+            normal = side1.Cross(side2);
             normal.NormalizeInPlace();
         }
     }
@@ -119,17 +119,17 @@ public class CapPartVersion1 : ICapPart
 
         private Vector3d GetNextCoord(double gapTol)
         {
-            Triangle triangle = null;
-            Vector3d result = null;
-            double num = lastLastCoord.X - lastCoord.X;
-            double num2 = lastLastCoord.Y - lastCoord.Y;
-            double num3 = lastLastCoord.Z - lastCoord.Z;
-            Vector3d dbgAvVec = new Vector3d(num, num2, num3);
-            dbgAvVec.NormalizeInPlace();
+            Triangle chosen = null;
+            Vector3d nextCoord = null;
+            double backX = lastLastCoord.X - lastCoord.X;
+            double backY = lastLastCoord.Y - lastCoord.Y;
+            double backZ = lastLastCoord.Z - lastCoord.Z;
+            Vector3d backDirection = new Vector3d(backX, backY, backZ);
+            backDirection.NormalizeInPlace();
             while (true)
             {
-                Triangle triangle2;
-                List<Triangle> list = new List<Triangle>();
+                Triangle best;
+                List<Triangle> gathered = new List<Triangle>();
                 foreach (Triangle tri in capTool.triangles)
                 {
                     if (!tri.processed)
@@ -137,158 +137,158 @@ public class CapPartVersion1 : ICapPart
                         tri.candidate = false;
                     }
                 }
-                bool flag = true;
+                bool found = true;
                 // Collects every unprocessed segment with an endpoint within gapTol of the current
                 // point, nearest first. Setting candidate excludes a segment from later passes of
                 // this gather. A segment whose two ends are equally far away is never gathered.
-                while (flag)
+                while (found)
                 {
-                    double num4 = double.MaxValue;
-                    flag = false;
-                    triangle2 = null;
-                    foreach (Triangle item in capTool.triangles)
+                    double nearestLength = double.MaxValue;
+                    found = false;
+                    best = null;
+                    foreach (Triangle segment in capTool.triangles)
                     {
-                        if (item.processed || item.candidate)
+                        if (segment.processed || segment.candidate)
                         {
                             continue;
                         }
-                        Vector3d v0 = item.p[0];
-                        Vector3d v1 = item.p[1];
-                        double num5 = GetLength(v0, lastCoord);
-                        double num6 = GetLength(v1, lastCoord);
-                        if ((!(num5 < gapTol) || !(num5 < num4)) && (!(num6 < gapTol) || !(num6 < num4)))
+                        Vector3d v0 = segment.p[0];
+                        Vector3d v1 = segment.p[1];
+                        double length0 = GetLength(v0, lastCoord);
+                        double length1 = GetLength(v1, lastCoord);
+                        if ((!(length0 < gapTol) || !(length0 < nearestLength)) && (!(length1 < gapTol) || !(length1 < nearestLength)))
                         {
                             continue;
                         }
-                        if (num5 < num6)
+                        if (length0 < length1)
                         {
-                            num4 = num5;
-                            item.curIndex = 0;
-                            item.nextIndex = 1;
-                            item.curLength = num5;
-                            item.nextLength = num6;
-                            triangle2 = item;
+                            nearestLength = length0;
+                            segment.curIndex = 0;
+                            segment.nextIndex = 1;
+                            segment.curLength = length0;
+                            segment.nextLength = length1;
+                            best = segment;
                         }
-                        else if (num6 < num5)
+                        else if (length1 < length0)
                         {
-                            num4 = num6;
-                            item.curIndex = 1;
-                            item.nextIndex = 0;
-                            item.curLength = num6;
-                            item.nextLength = num5;
-                            triangle2 = item;
+                            nearestLength = length1;
+                            segment.curIndex = 1;
+                            segment.nextIndex = 0;
+                            segment.curLength = length1;
+                            segment.nextLength = length0;
+                            best = segment;
                         }
                     }
-                    if (triangle2 != null)
+                    if (best != null)
                     {
-                        list.Add(triangle2);
-                        triangle2.candidate = true;
-                        flag = true;
+                        gathered.Add(best);
+                        best.candidate = true;
+                        found = true;
                     }
                 }
-                triangle2 = null;
-                double num7 = double.MinValue;
+                best = null;
+                double bestAngle = double.MinValue;
                 // Among the gathered segments, picks the one whose far end makes the largest angle
                 // with the direction back to the previous point. This is the segment that turns
                 // least away from straight ahead.
-                foreach (Triangle item2 in list)
+                foreach (Triangle segment in gathered)
                 {
-                    Vector3d v = item2.p[item2.nextIndex];
-                    double num8 = v.X - lastCoord.X;
-                    double num9 = v.Y - lastCoord.Y;
-                    double num10 = v.Z - lastCoord.Z;
-                    Vector3d dbgAvVec2 = new Vector3d(num8, num9, num10);
-                    dbgAvVec2.NormalizeInPlace();
-                    double num11 = Vector3d.Angle(dbgAvVec, dbgAvVec2);
-                    if (num11 > num7)
+                    Vector3d farEnd = segment.p[segment.nextIndex];
+                    double dx = farEnd.X - lastCoord.X;
+                    double dy = farEnd.Y - lastCoord.Y;
+                    double dz = farEnd.Z - lastCoord.Z;
+                    Vector3d direction = new Vector3d(dx, dy, dz);
+                    direction.NormalizeInPlace();
+                    double angle = Vector3d.Angle(backDirection, direction);
+                    if (angle > bestAngle)
                     {
-                        triangle2 = item2;
-                        num7 = num11;
+                        best = segment;
+                        bestAngle = angle;
                     }
                 }
-                if (triangle2 == null)
+                if (best == null)
                 {
                     return null;
                 }
-                triangle2.processed = true;
-                Vector3d v2 = triangle2.p[triangle2.nextIndex];
-                double num12 = v2.X - lastCoord.X;
-                double num13 = v2.Y - lastCoord.Y;
-                double num14 = v2.Z - lastCoord.Z;
-                Vector3d dbgAvVec3 = new Vector3d(num12, num13, num14);
+                best.processed = true;
+                Vector3d nextEnd = best.p[best.nextIndex];
+                double stepX = nextEnd.X - lastCoord.X;
+                double stepY = nextEnd.Y - lastCoord.Y;
+                double stepZ = nextEnd.Z - lastCoord.Z;
+                Vector3d step = new Vector3d(stepX, stepY, stepZ);
                 // A segment whose far end lies within 1E-07 of the current point adds nothing, so
                 // it stays processed and the outer loop searches again. Each pass removes at least
                 // one triangle, so the loop ends once no candidates remain.
-                if (!(dbgAvVec3.Length() <= 1E-07))
+                if (!(step.Length() <= 1E-07))
                 {
-                    dbgAvVec3.NormalizeInPlace();
-                    double num15 = Vector3d.Angle(dbgAvVec, dbgAvVec3);
-                    double num16 = Vector3d.Angle(lastNormal, triangle2.normal);
+                    step.NormalizeInPlace();
+                    double turn = Vector3d.Angle(backDirection, step);
+                    double normalTurn = Vector3d.Angle(lastNormal, best.normal);
                     // A segment that continues straight on, with an angle of 0.01 or less to the
                     // back direction, is only taken if the triangle normal turns by more than 135
                     // degrees. Otherwise it is marked processed and the search repeats without it,
                     // so such segments are consumed rather than followed.
-                    if (num15 > 0.01 || num16 > 135.0)
+                    if (turn > 0.01 || normalTurn > 135.0)
                     {
-                        triangle = triangle2;
-                        result = v2;
+                        chosen = best;
+                        nextCoord = nextEnd;
                     }
-                    if (triangle != null)
+                    if (chosen != null)
                     {
                         break;
                     }
                 }
             }
-            triangle.processed = true;
-            lastNormal = triangle.normal;
-            return result;
+            chosen.processed = true;
+            lastNormal = chosen.normal;
+            return nextCoord;
         }
 
         public Vector3d GetNextPolygonCoord()
         {
-            Vector3d vector3d = null;
+            Vector3d coord = null;
             // The first two points of every outline are the two ends of the seed triangle's
             // segment, taken in stored order. The previous-direction tracking starts from them.
             if (polygonCoordNum == 0)
             {
-                vector3d = curTriangle.p[0];
-                startCoord = vector3d;
+                coord = curTriangle.p[0];
+                startCoord = coord;
                 polygonCoordNum = 1;
-                lastLastCoord = vector3d;
-                return vector3d;
+                lastLastCoord = coord;
+                return coord;
             }
             if (polygonCoordNum == 1)
             {
-                vector3d = curTriangle.p[1];
+                coord = curTriangle.p[1];
                 polygonCoordNum = 2;
-                lastCoord = vector3d;
+                lastCoord = coord;
                 lastNormal = curTriangle.normal;
-                return vector3d;
+                return coord;
             }
             // Widens the endpoint-matching tolerance in steps of 1.999E-05 from 1E-06 up to 0.002,
             // about 101 tries, and stops at the first tolerance that yields a next point. Tight
             // joins are always preferred over loose ones.
-            for (double num = 1E-06; num <= 0.002; num += 1.999E-05)
+            for (double gapTol = 1E-06; gapTol <= 0.002; gapTol += 1.999E-05)
             {
-                vector3d = GetNextCoord(num);
-                if ((object)vector3d != null)
+                coord = GetNextCoord(gapTol);
+                if (coord != null)
                 {
                     break;
                 }
             }
-            if ((object)vector3d == null)
+            if (coord == null)
             {
                 return null;
             }
             // Reaching the start coordinate again closes the outline. The closing point is not
             // returned, so the start point is never listed twice.
-            if (!AddPolygonCoord(vector3d))
+            if (!AddPolygonCoord(coord))
             {
                 return null;
             }
             lastLastCoord = lastCoord;
-            lastCoord = vector3d;
-            return vector3d;
+            lastCoord = coord;
+            return coord;
         }
     }
 
@@ -339,12 +339,12 @@ public class CapPartVersion1 : ICapPart
             List<Vector3d> list = new List<Vector3d>();
             SurfaceWalk surfaceWalk = new SurfaceWalk(triangle, this);
             surfaceWalk.polygonClosed = false;
-            bool flag = true;
+            bool keep = true;
             Vector3d nextPolygonCoord;
-            while ((object)(nextPolygonCoord = surfaceWalk.GetNextPolygonCoord()) != null)
+            while ((nextPolygonCoord = surfaceWalk.GetNextPolygonCoord()) != null)
             {
                 // Any point within 1E-06 of a point in an outline already accepted drops the
-                // current outline entirely. Once flag is false the outline can never be added.
+                // current outline entirely. Once keep is false the outline can never be added.
                 foreach (List<Vector3d> polygon in capInData.polygons)
                 {
                     foreach (Vector3d item in polygon)
@@ -352,16 +352,16 @@ public class CapPartVersion1 : ICapPart
                         if (GetLength(nextPolygonCoord, item) < 1E-06)
                         {
                             list.Clear();
-                            flag = false;
+                            keep = false;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!keep)
                     {
                         break;
                     }
                 }
-                if (!flag)
+                if (!keep)
                 {
                     break;
                 }
@@ -370,10 +370,10 @@ public class CapPartVersion1 : ICapPart
             if (!surfaceWalk.polygonClosed)
             {
                 list.Clear();
-                flag = false;
+                keep = false;
             }
             // An outline needs at least three points to form a fillable area.
-            if (flag && list.Count > 2)
+            if (keep && list.Count > 2)
             {
                 capInData.polygons.Add(list);
             }
@@ -398,18 +398,18 @@ public class CapPartVersion1 : ICapPart
         return null;
     }
 
-    private static Vector3d MoveOffPlane(Vector3d c, CapPartVersion1 cpt)
+    private static Vector3d MoveOffPlane(Vector3d c, CapPartVersion1 tool)
     {
-        Vector3d vector3d = new Vector3d(c);
-        double num = cpt.GetPlaneDistance(c);
+        Vector3d copy = new Vector3d(c);
+        double distance = tool.GetPlaneDistance(c);
         // Vertices within 2E-06 of the plane are shifted to the side opposite planeNormal, ending
         // about 2E-06 from the plane. This keeps exact on-plane vertices from producing
         // zero-length or duplicate crossings. If planeNormal is not the unit normal of (A,B,C),
         // the shifted distance will differ.
-        if (Math.Abs(num) < 2E-06)
+        if (Math.Abs(distance) < 2E-06)
         {
-            double a = num + 2E-06;
-            return vector3d.ScaleAndAdd(cpt.planeNormal, 0.0 - a);
+            double offset = distance + 2E-06;
+            return copy.ScaleAndAdd(tool.planeNormal, -offset);
         }
         return c;
     }
@@ -423,105 +423,105 @@ public class CapPartVersion1 : ICapPart
             {
                 continue;
             }
-            int num = 0;
-            int num2 = 1;
-            int num3 = 2;
-            int[] array = new int[3];
-            array[num] = triStrip.vertexList[0];
-            array[num2] = triStrip.vertexList[1];
-            bool flag = true;
+            int slot0 = 0;
+            int slot1 = 1;
+            int slot2 = 2;
+            int[] window = new int[3];
+            window[slot0] = triStrip.vertexList[0];
+            window[slot1] = triStrip.vertexList[1];
+            bool evenTriangle = true;
             for (int j = 2; j < triStrip.vertexList.Count; j++)
             {
-                array[num3] = triStrip.vertexList[j];
-                int num4;
-                int num5;
+                window[slot2] = triStrip.vertexList[j];
+                int firstSlot;
+                int secondSlot;
                 // Strip triangles alternate their winding. Swapping the first two indices on every
                 // other triangle keeps a consistent orientation, and with it the sign of the
                 // normal.
-                if (flag)
+                if (evenTriangle)
                 {
-                    num4 = num;
-                    num5 = num2;
-                    flag = false;
+                    firstSlot = slot0;
+                    secondSlot = slot1;
+                    evenTriangle = false;
                 }
                 else
                 {
-                    num4 = num2;
-                    num5 = num;
-                    flag = true;
+                    firstSlot = slot1;
+                    secondSlot = slot0;
+                    evenTriangle = true;
                 }
-                int i2 = array[num4];
-                int i3 = array[num5];
-                int i4 = array[num3];
-                Coords3f coords3f = mesh.PositionList[mesh.Vertex2PositionMap[i2]];
-                Vector3d vector3d = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
-                vector3d = MoveOffPlane(vector3d, this);
-                coords3f = mesh.PositionList[mesh.Vertex2PositionMap[i3]];
-                Vector3d vector3d2 = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
-                vector3d2 = MoveOffPlane(vector3d2, this);
-                coords3f = mesh.PositionList[mesh.Vertex2PositionMap[i4]];
-                Vector3d vector3d3 = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
-                vector3d3 = MoveOffPlane(vector3d3, this);
-                double num6 = GetPlaneDistance(vector3d);
-                double num7 = GetPlaneDistance(vector3d2);
-                double num8 = GetPlaneDistance(vector3d3);
-                if (TouchesPlane(num6, num7, num8))
+                int vertex0 = window[firstSlot];
+                int vertex1 = window[secondSlot];
+                int vertex2 = window[slot2];
+                Coords3f coords3f = mesh.PositionList[mesh.Vertex2PositionMap[vertex0]];
+                Vector3d p0 = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
+                p0 = MoveOffPlane(p0, this);
+                coords3f = mesh.PositionList[mesh.Vertex2PositionMap[vertex1]];
+                Vector3d p1 = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
+                p1 = MoveOffPlane(p1, this);
+                coords3f = mesh.PositionList[mesh.Vertex2PositionMap[vertex2]];
+                Vector3d p2 = meshTransform.TransformPosition(new Vector3d(coords3f.x, coords3f.y, coords3f.z));
+                p2 = MoveOffPlane(p2, this);
+                double d0 = GetPlaneDistance(p0);
+                double d1 = GetPlaneDistance(p1);
+                double d2 = GetPlaneDistance(p2);
+                if (TouchesPlane(d0, d1, d2))
                 {
-                    int num9 = 0;
-                    Vector3d vector3d4 = GetEdgeIntersection(num6, num7, vector3d, vector3d2);
-                    if ((object)vector3d4 != null)
+                    int count = 0;
+                    Vector3d crossing0 = GetEdgeIntersection(d0, d1, p0, p1);
+                    if (crossing0 != null)
                     {
-                        intersectionPoints[num9++] = vector3d4;
+                        intersectionPoints[count++] = crossing0;
                     }
-                    Vector3d vector3d5 = GetEdgeIntersection(num7, num8, vector3d2, vector3d3);
-                    if ((object)vector3d5 != null)
+                    Vector3d crossing1 = GetEdgeIntersection(d1, d2, p1, p2);
+                    if (crossing1 != null)
                     {
-                        intersectionPoints[num9++] = vector3d5;
+                        intersectionPoints[count++] = crossing1;
                     }
-                    Vector3d vector3d6 = GetEdgeIntersection(num8, num6, vector3d3, vector3d);
-                    if ((object)vector3d6 != null)
+                    Vector3d crossing2 = GetEdgeIntersection(d2, d0, p2, p0);
+                    if (crossing2 != null)
                     {
-                        intersectionPoints[num9++] = vector3d6;
+                        intersectionPoints[count++] = crossing2;
                     }
                     // The three vertices are appended after the edge crossings, so the two points
                     // nearest the plane are chosen from up to six. When fewer than two edges
                     // cross, on-plane vertices can still supply the segment. The buffer holds 6,
                     // which covers 3 crossings plus 3 vertices.
-                    intersectionPoints[num9++] = vector3d;
-                    intersectionPoints[num9++] = vector3d2;
-                    intersectionPoints[num9++] = vector3d3;
-                    double num10 = double.MaxValue;
-                    int num11 = 0;
-                    for (int k = 0; k < num9; k++)
+                    intersectionPoints[count++] = p0;
+                    intersectionPoints[count++] = p1;
+                    intersectionPoints[count++] = p2;
+                    double nearestDistance = double.MaxValue;
+                    int nearestIndex = 0;
+                    for (int k = 0; k < count; k++)
                     {
-                        double num12 = Math.Abs(GetPlaneDistance(intersectionPoints[k]));
-                        if (num12 < num10)
+                        double distance = Math.Abs(GetPlaneDistance(intersectionPoints[k]));
+                        if (distance < nearestDistance)
                         {
-                            num10 = num12;
-                            num11 = k;
+                            nearestDistance = distance;
+                            nearestIndex = k;
                         }
                     }
-                    double num13 = double.MaxValue;
-                    int num14 = 0;
-                    for (int l = 0; l < num9; l++)
+                    double secondDistance = double.MaxValue;
+                    int secondIndex = 0;
+                    for (int l = 0; l < count; l++)
                     {
-                        if (l != num11)
+                        if (l != nearestIndex)
                         {
-                            double num15 = Math.Abs(GetPlaneDistance(intersectionPoints[l]));
-                            if (num15 < num13)
+                            double distance = Math.Abs(GetPlaneDistance(intersectionPoints[l]));
+                            if (distance < secondDistance)
                             {
-                                num13 = num15;
-                                num14 = l;
+                                secondDistance = distance;
+                                secondIndex = l;
                             }
                         }
                     }
                     // Both chosen points must lie within 1E-06 of the plane. Otherwise the
                     // triangle touches the plane without forming a segment and is skipped.
-                    if (num10 < 1E-06 && num13 < 1E-06)
+                    if (nearestDistance < 1E-06 && secondDistance < 1E-06)
                     {
-                        Vector3d vector3d7 = intersectionPoints[num11];
-                        Vector3d vector3d8 = intersectionPoints[num14];
-                        Triangle triangle = new Triangle(vector3d7, vector3d8, new Coords3f(vector3d), new Coords3f(vector3d2), new Coords3f(vector3d3));
+                        Vector3d end0 = intersectionPoints[nearestIndex];
+                        Vector3d end1 = intersectionPoints[secondIndex];
+                        Triangle triangle = new Triangle(end0, end1, new Coords3f(p0), new Coords3f(p1), new Coords3f(p2));
                         if (IsValidTriangle(triangle))
                         {
                             triangles.Add(triangle);
@@ -530,9 +530,9 @@ public class CapPartVersion1 : ICapPart
                 }
                 // The three slots rotate through 0, 1, 2, so the slot just written becomes one of
                 // the two kept. For the next vertex, the oldest index is overwritten.
-                num = ((num != 2) ? (num + 1) : 0);
-                num2 = ((num2 != 2) ? (num2 + 1) : 0);
-                num3 = ((num3 != 2) ? (num3 + 1) : 0);
+                slot0 = ((slot0 != 2) ? (slot0 + 1) : 0);
+                slot1 = ((slot1 != 2) ? (slot1 + 1) : 0);
+                slot2 = ((slot2 != 2) ? (slot2 + 1) : 0);
             }
         }
     }
@@ -573,25 +573,25 @@ public class CapPartVersion1 : ICapPart
 
     private Vector3d GetEdgeIntersection(double dist0, double dist1, Vector3d endA, Vector3d endB)
     {
-        bool flag = false;
-        bool flag2 = false;
+        bool above = false;
+        bool below = false;
         if (dist0 > 1E-06)
         {
-            flag = true;
+            above = true;
         }
         else if (dist0 < -1E-06)
         {
-            flag2 = true;
+            below = true;
         }
         if (dist1 > 1E-06)
         {
-            flag = true;
+            above = true;
         }
         else if (dist1 < -1E-06)
         {
-            flag2 = true;
+            below = true;
         }
-        if (flag && flag2)
+        if (above && below)
         {
             return IntersectSegmentWithPlane(endA, endB);
         }
@@ -609,19 +609,19 @@ public class CapPartVersion1 : ICapPart
         // The parameter along d0 to d1 is dist(d0) / (dist(d0) − dist(d1)). For example, distances
         // of 2 and -1 give t = 2/3. The callers only pass edges whose ends lie on opposite sides
         // by more than 1E-06, so the denominator is not zero.
-        double num = (planeD + planeA * x + planeB * y + planeC * z) / (planeA * x - planeA * x2 + planeB * y - planeB * y2 + planeC * z - planeC * z2);
-        double x3 = x + (x2 - x) * num;
-        double y3 = y + (y2 - y) * num;
-        double z3 = z + (z2 - z) * num;
+        double t = (planeD + planeA * x + planeB * y + planeC * z) / (planeA * x - planeA * x2 + planeB * y - planeB * y2 + planeC * z - planeC * z2);
+        double x3 = x + (x2 - x) * t;
+        double y3 = y + (y2 - y) * t;
+        double z3 = z + (z2 - z) * t;
         return new Vector3d(x3, y3, z3);
     }
 
     private static double GetLength(Vector3d c0, Vector3d c1)
     {
-        double num = c1.X - c0.X;
-        double num2 = c1.Y - c0.Y;
-        double num3 = c1.Z - c0.Z;
-        return Math.Sqrt(num * num + num2 * num2 + num3 * num3);
+        double dx = c1.X - c0.X;
+        double dy = c1.Y - c0.Y;
+        double dz = c1.Z - c0.Z;
+        return Math.Sqrt(dx * dx + dy * dy + dz * dz);
     }
 
     private double GetPlaneDistance(Vector3d c)
