@@ -142,7 +142,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 				curTriangle = triangle;
 			}
 
-			private bool CoordsAreSame(Edge e0, Edge e1)
+			private bool EdgesAreReversed(Edge e0, Edge e1)
 			{
 				int from0 = e0.indexes.From;
 				int to0 = e0.indexes.To;
@@ -160,7 +160,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			{
 				// The walk has closed when the current edge is the reverse of the starting edge.
 				// The closing point equals the first point and is not emitted again.
-				if (CoordsAreSame(startEdge, lastEdge))
+				if (EdgesAreReversed(startEdge, lastEdge))
 				{
 					return false;
 				}
@@ -171,18 +171,18 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			{
 				neighborEdgeIndexes.From = lastEdge.indexes.To;
 				neighborEdgeIndexes.To = lastEdge.indexes.From;
-				Edge value;
-				if (capTool.edges.TryGetValue(neighborEdgeIndexes, out value))
+				Edge neighborEdge;
+				if (capTool.edges.TryGetValue(neighborEdgeIndexes, out neighborEdge))
 				{
 					// Each Edge is created for exactly one triangle, so triangle[0] is the
 					// triangle that owns the reversed edge.
-					Triangle triangle = capTool.edges[neighborEdgeIndexes].triangle[0];
+					Triangle triangle = neighborEdge.triangle[0];
 					if (!triangle.processed)
 					{
 						Intersection intersection2;
 						// The neighbour's crossing on the shared edge is the point just emitted,
 						// so the walk moves on to its other crossing.
-						if (triangle.intersections[0].edge == value)
+						if (triangle.intersections[0].edge == neighborEdge)
 						{
 							intersection2 = triangle.intersections[1];
 						}
@@ -214,31 +214,31 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			/// </summary>
 			public Vector3d GetNextPolygonCoord()
 			{
-				Vector3d vector3d = null;
+				Vector3d coord = null;
 				if (polygonCoordNum == 0)
 				{
-					vector3d = curTriangle.intersections[0].p;
+					coord = curTriangle.intersections[0].p;
 					startEdge = curTriangle.intersections[0].edge;
 					polygonCoordNum = 1;
-					return vector3d;
+					return coord;
 				}
 				if (polygonCoordNum == 1)
 				{
-					vector3d = curTriangle.intersections[1].p;
+					coord = curTriangle.intersections[1].p;
 					polygonCoordNum = 2;
 					lastEdge = curTriangle.intersections[1].edge;
-					return vector3d;
+					return coord;
 				}
-				vector3d = GetNextCoord(2E-3);
-				if (vector3d == null)
+				coord = GetNextCoord(2E-3);
+				if (coord == null)
 				{
 					return null;
 				}
-				if (!AddPolygonCoord(vector3d))
+				if (!AddPolygonCoord(coord))
 				{
 					return null;
 				}
-				return vector3d;
+				return coord;
 			}
 		}
 
@@ -295,10 +295,10 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 				List<Vector3d> list = new List<Vector3d>();
 				SurfaceWalk surfaceWalk = new SurfaceWalk(triangle, this);
 				surfaceWalk.polygonClosed = false;
-				Vector3d val;
-				while ((val = surfaceWalk.GetNextPolygonCoord()) != null)
+				Vector3d nextPolygonCoord;
+				while ((nextPolygonCoord = surfaceWalk.GetNextPolygonCoord()) != null)
 				{
-					list.Add(val);
+					list.Add(nextPolygonCoord);
 				}
 				if (!surfaceWalk.polygonClosed)
 				{
@@ -484,7 +484,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			if (Math.Abs(distance) < 2E-06)
 			{
 				double offset = distance + 2E-06;
-				return copy.ScaleAndAdd(tool.cutNormal, 0.0 - offset);
+				return copy.ScaleAndAdd(tool.cutNormal, -offset);
 			}
 			return point;
 		}
@@ -588,11 +588,11 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			double x2 = end.X;
 			double y2 = end.Y;
 			double z2 = end.Z;
-			double num = coefD + coefA * x + coefB * y + coefC * z;
-			double num2 = (num / (coefA * x - coefA * x2 + coefB * y - coefB * y2 + coefC * z - coefC * z2));
-			double x3 = x + (x2 - x) * num2;
-			double y3 = y + (y2 - y) * num2;
-			double z3 = z + (z2 - z) * num2;
+			double startValue = coefD + coefA * x + coefB * y + coefC * z;
+			double t = startValue / (coefA * x - coefA * x2 + coefB * y - coefB * y2 + coefC * z - coefC * z2);
+			double x3 = x + (x2 - x) * t;
+			double y3 = y + (y2 - y) * t;
+			double z3 = z + (z2 - z) * t;
 			return new Vector3d(x3, y3, z3);
 		}
 
