@@ -20,7 +20,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
     {
         /// <summary>
         /// Negative on purpose. Each retry pass multiplies it by the pass count, so passes 0, 1 and
-        /// 2 give expansions of 0, -2e-6 and -4e-6. Step 152 then moves the plane point along the
+        /// 2 give expansions of 0, -2e-6 and -4e-6. Each pass then moves the plane point along the
         /// normal by the negated value.
         /// </summary>
         private const double s_BoundsExpansion = -2e-6;
@@ -35,7 +35,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// UpdateEntityIdsToShowForNonCutViews tests for it to tell generated parts from real ones,
         /// so both places must use the same tag.
         /// </summary>
-        private const string s_assemblyNameTag = "_CHOPPED_PART";
+        private const string s_cutPartNameTag = "_CHOPPED_PART";
         /// <summary>
         /// Holds the caps built for the view being processed by the lightweight pass. It is cleared
         /// after each view when test mode is off, and never cleared in test mode.
@@ -54,7 +54,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// before each plane and to false at the start of each pass.
         /// </summary>
         private bool m_retryWithExpandedBounds = true;
-        private Matrix4x4 m_currrentTransform;
+        private Matrix4x4 m_currentTransform;
         private Matrix4x4 m_invTransform;
         /// <summary>
         /// m_a..m_d hold the current plane as a*x + b*y + c*z + d = 0 with a unit normal. They are
@@ -72,7 +72,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// Next free face id for generated faces. It is seeded above the part's largest face id, so
         /// cap faces never collide with the part's own faces.
         /// </summary>
-        private uint m_vertexPid;
+        private uint m_nextPid;
         /// <summary>
         /// Running vertex and normal counters for the mesh being assembled. Strip indices are
         /// written as counter-3..counter-1, so they must be reset whenever a new mesh is started.
@@ -183,7 +183,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             // Shared across all views and planes, so GenerateEvaluatedNamedView can reuse
             // occurrence evaluations between calls.
             var evaluatedOccurrences = new Dictionary<int, ICadOccurrence[]>();
-            var vertexPid = 1;
+            var capNumber = 1;
             var cutViews = cadProduct.TopLevelViews.Where(n => n.ClippingPlaneCount > 0).ToArray();
             progressTracker.Init(cutViews.Length);
 
@@ -247,7 +247,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                     foreach (var viewCap in m_viewCaps)
                         foreach (var partCap in viewCap.partCapList)
                             if (partCap.primitives != null && partCap.primitives.VertexCount > 2)
-                                AddCapGeom(cadProduct, cutView, partCap, ref vertexPid);
+                                AddCapGeom(cadProduct, cutView, partCap, ref capNumber);
 
                     // Clearing here keeps the next view from adding this view's caps a second
                     // time.
@@ -269,27 +269,25 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         }
 
         /// <summary>
-        /// vertexPid is passed by ref so the counter keeps running across views and planes. This
+        /// capNumber is passed by ref so the counter keeps running across views and planes. This
         /// gives every cap a distinct number in its names.
         /// </summary>
-        private static void AddCapGeom(ICadProduct cadProduct, INamedView view, PartCap partCap, ref int vertexPid)
+        private static void AddCapGeom(ICadProduct cadProduct, INamedView view, PartCap partCap, ref int capNumber)
         {
             var capGeometry = cadProduct.RootAssembly.CreateCadGeometry(null, SupplementalGeometryType.Polygon);
             capGeometry.SectionCapPartOccurrenceId = partCap.partOccurrenceId;
             partCap.capGeometry = capGeometry;
-            capGeometry.Name = "Selmevex_Cap" + (vertexPid).ToString() + "_" + partCap.viewName + "_" + partCap.partName;
+            capGeometry.Name = "Selmevex_Cap" + capNumber.ToString() + "_" + partCap.viewName + "_" + partCap.partName;
             // Body-type parts carry their parent assembly's name as well, to tell apart caps of
             // bodies with equal names.
             if (partCap.isPartActuallyABody)
-                capGeometry.PublishedName = "Selmevex_Cap" + (vertexPid).ToString() + "_" + partCap.viewName + "_" + partCap.assemblyName + "_" + partCap.partName;
+                capGeometry.PublishedName = "Selmevex_Cap" + capNumber.ToString() + "_" + partCap.viewName + "_" + partCap.assemblyName + "_" + partCap.partName;
             else
-                capGeometry.PublishedName = "Selmevex_Cap" + (vertexPid).ToString() + "_" + partCap.viewName + "_" + partCap.partName;
+                capGeometry.PublishedName = "Selmevex_Cap" + capNumber.ToString() + "_" + partCap.viewName + "_" + partCap.partName;
             capGeometry.ActionId = 502;
-            var pds = partCap.primitives;
-
-            capGeometry.VisualRepresentation = pds;
+            capGeometry.VisualRepresentation = partCap.primitives;
             view.AddSectionCapGeometry(capGeometry);
-            ++vertexPid;
+            ++capNumber;
         }
 
         public class PartCap
@@ -485,7 +483,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                     {
                         // Instances whose referenced entity's name carries the tag were generated
                         // by this tool, so they are not shown in uncut views.
-                        if (instanceToAdd.ReferencedEntity.Name.Contains(s_assemblyNameTag))
+                        if (instanceToAdd.ReferencedEntity.Name.Contains(s_cutPartNameTag))
                             continue;
                         var fp = GetTemporaryOccurrenceFingerprintFromInstance(instanceToAdd);
                         // Prevents the same fingerprint from being added twice when assemblies
@@ -560,7 +558,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         private TemporaryOccurrencesFingerprint GetTemporaryOccurrenceFingerprintFromInstance(ICadInstance instance)
         {
             var currentPath = new CadDocBreadCrumbPath();
-            currentPath.AddId(-999);
+            currentPath.AddId(TemporaryOccurrencesFingerprint.InstanceMarker);
             currentPath.AddId(instance.Id);
             return new TemporaryOccurrencesFingerprint(currentPath);
         }
@@ -592,13 +590,13 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 // A two-id path starting with -999 names an instance, and one starting with -666
                 // names a component. Any other path is read as an occurrence path, with its first
                 // id replaced by the root assembly's id.
-                if (tempOccurrenceFingerprint.BreadCrumbPath.Path.Count == 2 && tempOccurrenceFingerprint.BreadCrumbPath.Path[0] == -999)
+                if (tempOccurrenceFingerprint.BreadCrumbPath.Path.Count == 2 && tempOccurrenceFingerprint.BreadCrumbPath.Path[0] == TemporaryOccurrencesFingerprint.InstanceMarker)
                 {
                     var instanceId = tempOccurrenceFingerprint.BreadCrumbPath.Path[1];
                     var instance = view.OwnerCadDoc.GetProduct().InstanceById(instanceId);
                     AddPartOccurrences(ref fullOccurrenceList, instance);
                 }
-                else if (tempOccurrenceFingerprint.BreadCrumbPath.Path.Count == 2 && tempOccurrenceFingerprint.BreadCrumbPath.Path[0] == -666)
+                else if (tempOccurrenceFingerprint.BreadCrumbPath.Path.Count == 2 && tempOccurrenceFingerprint.BreadCrumbPath.Path[0] == TemporaryOccurrencesFingerprint.ComponentMarker)
                 {
                     var componentId = tempOccurrenceFingerprint.BreadCrumbPath.Path[1];
                     var component = view.OwnerCadDoc.GetProduct().ComponentById(componentId);
@@ -638,12 +636,12 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         }
 
         /// <summary>
-        /// Overwrites the shared plane fields and m_currrentTransform. It stops at the first vertex
+        /// Overwrites the shared plane fields and m_currentTransform. It stops at the first vertex
         /// found beyond any plane.
         /// </summary>
         private bool IsFoundPartToCut(ICadPartOccurrence partOcc, INamedView view)
         {
-            m_currrentTransform = partOcc.GetFullyResolvedTransform();
+            m_currentTransform = partOcc.GetFullyResolvedTransform();
             var partMeshData = partOcc.ReferencedPart.GetMesh();
             if (partMeshData == null) return false;
             for (var planeIndex = 0; planeIndex < view.ClippingPlaneCount; ++planeIndex)
@@ -658,7 +656,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 m_d = -m_a * m_planePoint.X - m_b * m_planePoint.Y - m_c * m_planePoint.Z;
                 foreach (var vertex in partMeshData.PositionList)
                 {
-                    var transformedPoint = m_currrentTransform.TransformPosition(new Vector3d(vertex.x, vertex.y, vertex.z));
+                    var transformedPoint = m_currentTransform.TransformPosition(new Vector3d(vertex.x, vertex.y, vertex.z));
                     // Positive means the vertex lies on the removed side of the plane. A value
                     // exactly on the plane does not count.
                     if (Evaluate(transformedPoint) > 0)
@@ -716,7 +714,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 
             // The cap geometry is computed in world space. The inverse of this transform later
             // brings it back into the part's local space, where the new mesh lives.
-            m_currrentTransform = partOccurrence.GetFullyResolvedTransform();
+            m_currentTransform = partOccurrence.GetFullyResolvedTransform();
 
             var capOutDataList = new List<CapOutData>();
             if (IsPartValidForRendering(partOccurrence))
@@ -739,10 +737,10 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                     capOutDataList.Add(capOutData);
                 }
             }
-            m_invTransform = m_currrentTransform.Inverse();
+            m_invTransform = m_currentTransform.Inverse();
             // Cap faces and the new part's id start above the source mesh's largest face id, so
             // the copied faces keep their ids without clashing.
-            m_vertexPid = partOccurrence.ReferencedPart.GetSharableMesh().GetMesh().GetLargestFaceId() + 1;
+            m_nextPid = partOccurrence.ReferencedPart.GetSharableMesh().GetMesh().GetLargestFaceId() + 1;
             var capPart = new PartMesh();
             capPart.PartMeshType = PartMeshType.Generated;
             var partMesh = CreateCapPartForHeavyWeightCap(cutView, sharableMesh, capOutDataList, partOccurrence, capColor, usePartOccurrenceColor);
@@ -754,14 +752,14 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 var part = cadProduct.CreateCadPart();
                 // The name carries the tag that later identifies this as a generated part. The
                 // published name stays readable.
-                part.Name = instanceName + s_assemblyNameTag;
+                part.Name = instanceName + s_cutPartNameTag;
                 part.PublishedName = instanceName;
                 part.ActionId = partOccurrence.ActionId;
                 part.DefaultColor = partOccurrence.ReferencedPart.DefaultColor;
                 partMesh.Compress();
                 capPart.Append(partMesh);
                 var meshControl = new MeshControls() { MeshGeneration = EMeshGeneration.TransientDagBase };
-                part.SetMesh(meshControl.MakeProcessKey(1e10), capPart, meshControl, m_vertexPid++, true);
+                part.SetMesh(meshControl.MakeProcessKey(1e10), capPart, meshControl, m_nextPid++, true);
                 part.BBox.Set(capPart.GetBBox());
                 part.BuildVizSignaturesLeaveFacePids();
                 var instance = cadProduct.CreateCadInstance();
@@ -784,19 +782,19 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// Each pass clips the triangles left by the previous pass, and the cap's own plane is
         /// skipped. This leaves cap only where the other planes keep material.
         /// </summary>
-        private CapOutData ConvertCapOutData(CapOutData capOutData, int capInDataPlaneIndex, INamedView cutViwe)
+        private CapOutData ConvertCapOutData(CapOutData capOutData, int capInDataPlaneIndex, INamedView cutView)
         {
             var planeNormalInformation = new Coords3f(capOutData.planeNormal);
             CapOutData previousData = null;
             var currentData = new CapOutData(capOutData.planeNormal);
-            for (var planeIndex = 0; planeIndex < cutViwe.ClippingPlaneCount; ++planeIndex)
+            for (var planeIndex = 0; planeIndex < cutView.ClippingPlaneCount; ++planeIndex)
             {
                 if (planeIndex == capInDataPlaneIndex) continue;
                 // On the first real pass the source is the untrimmed cap. After that it is the
                 // previous pass's output.
                 previousData = previousData == null ? capOutData : currentData;
                 currentData = new CapOutData(capOutData.planeNormal);
-                var plane = cutViwe.ClippingPlanes.ToList()[planeIndex];
+                var plane = cutView.ClippingPlanes.ToList()[planeIndex];
                 m_planePoint = plane.PointOnPlane;
                 m_planeNormal = new Vector3d(plane.NormalVector);
                 m_planeNormal.NormalizeInPlace();
@@ -837,17 +835,17 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// mesh, and each later plane reads the previous result. Next the cap faces are appended,
         /// and a final round trip through primitives welds vertices and averages normals.
         /// </summary>
-        private PartMesh CreateCapPartForHeavyWeightCap(INamedView cutViwe, ICadSharableMeshData partData, List<CapOutData> capOutData, ICadPartOccurrence partOccurrence, Color capColor, bool usePartOccurrenceColor)
+        private PartMesh CreateCapPartForHeavyWeightCap(INamedView cutView, ICadSharableMeshData partData, List<CapOutData> capOutData, ICadPartOccurrence partOccurrence, Color capColor, bool usePartOccurrenceColor)
         {
             PartMesh nextPartMesh = null;
-            for (var planeIndex = 0; planeIndex < cutViwe.ClippingPlaneCount; ++planeIndex)
+            for (var planeIndex = 0; planeIndex < cutView.ClippingPlaneCount; ++planeIndex)
             {
                 // Each plane builds a fresh mesh, so the counters restart at 0.
                 m_bodyV = 0;
                 m_bodyN = 0;
                 var currentPartMesh = planeIndex == 0 ? partData.GetMesh() : nextPartMesh;
                 nextPartMesh = new PartMesh { PartMeshType = PartMeshType.Generated };
-                var plane = cutViwe.ClippingPlanes.ToList()[planeIndex];
+                var plane = cutView.ClippingPlanes.ToList()[planeIndex];
                 m_planePoint = plane.PointOnPlane;
                 m_planeNormal = new Vector3d(plane.NormalVector);
                 m_planeNormal.NormalizeInPlace();
@@ -1235,7 +1233,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             {
                 HasColorAttribute = true,
                 Color = new Color4f(capColor.R / 255f, capColor.G / 255f, capColor.B / 255f),
-                FacePid = (int)m_vertexPid++
+                FacePid = (int)m_nextPid++
             };
             // The cap normal is brought into local space the same way as the plane normal above.
             var origin = m_invTransform.TransformPosition(new Vector3d(0, 0, 0));
@@ -1487,8 +1485,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// </summary>
         private CapOutData ClipCapsPolygons(CapInData capInData)
         {
-            var c_wrapper = new SGTessellatorManaged();
-            return c_wrapper.CapWithOpenGL(capInData);
+            return new SGTessellatorManaged().CapWithOpenGL(capInData);
         }
     }
 }
