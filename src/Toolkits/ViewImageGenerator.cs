@@ -105,14 +105,13 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         {
             // Each generator owns its own RenderToolkit; it is not the cached shared toolkit.
             m_cadDocument = cadDocument;
-            var renderer = new RenderToolkit();
-            var renderMode2 = Selmevex.Core.Framework.Toolkits.ERenderMode.Render;
+            var toolkit = new RenderToolkit();
 
             m_renderImageGeneratorTool = new RenderImageGeneratorTool(restoreToDefaultColors, width, height,
-                renderMode2, renderer, backgroundColor, crossSectionCapColor, renderMode, pmiInFront, pointFont, removeUndesiredIllustrationLines );
+                ERenderMode.Render, toolkit, backgroundColor, crossSectionCapColor, renderMode, pmiInFront, pointFont, removeUndesiredIllustrationLines );
             // The document is set in shared mode after the tool is built, so the scene is built
             // for the original document without attaching update handlers.
-            renderer.SetDocument(cadDocument.OriginalCadDocument, true);
+            toolkit.SetDocument(cadDocument.OriginalCadDocument, true);
         }
 
         /// <summary>
@@ -351,11 +350,11 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         /// <param name="stream">The bitmap stream that will be used to write the frames to.</param>
         public void GenerateImagesForAnimationSequence(IEvaluatedAnimationSequence evaluatedAnimationSequence, int framesPerSecond, IViewBitmapStream stream)
         {
-            var viewImageGenerator = new AnimationTarget(this, stream);
+            var animationTarget = new AnimationTarget(this, stream);
             // Interval is the frame period, e.g. 25 frames per second gives 0.04 s;
             // framesPerSecond must not be zero.
             var timer = new NonRealtimeAnimationTimer(1.0 / framesPerSecond);
-            var engine = new AnimationEngine(viewImageGenerator, timer)
+            var engine = new AnimationEngine(animationTarget, timer)
             {
                 GetCurrentPlayDurationSeconds = timer.GetCurrentPlayDurationSeconds
             };
