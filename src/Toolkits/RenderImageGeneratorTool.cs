@@ -40,7 +40,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 		/// Factor by which small images are oversampled before being scaled down to the requested
 		/// size.
 		/// </summary>
-		private const int m_suppressPreserveAspectEnhancmeentAmount = 4;
+		private const int m_suppressPreserveAspectEnhancementAmount = 4;
 		Color m_backgroundColor;
 		readonly RenderMode m_renderMode;
 		readonly Color m_crossSectionCapColor;
@@ -79,8 +79,8 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 			{
 				// Example: a 200x150 request renders at 800x600 and is resized back to 200x150 in
 				// RedrawAndCaptureImage.
-				m_width = width * m_suppressPreserveAspectEnhancmeentAmount;
-				m_height = height * m_suppressPreserveAspectEnhancmeentAmount;
+				m_width = width * m_suppressPreserveAspectEnhancementAmount;
+				m_height = height * m_suppressPreserveAspectEnhancementAmount;
 			}
 
 			m_renderer = new RenderTargetFactory().ExecuteTool();

@@ -17,7 +17,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 
         public RenderPickTool(IRenderer renderer)
         {
-            renderTaget = renderer;
+            renderTarget = renderer;
         }
         #endregion
 
@@ -35,13 +35,13 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 
             // A null renderer is reported as an error, not an exception, so callers must check
             // Success.
-            if (renderTaget != null)
+            if (renderTarget != null)
             {
                 // The none mode skips the renderer call entirely; ObjectId is left at zero to
                 // signal no selection.
                 if (pickMode != EPickMode.ePickMode_none)
                 {
-                    PickInfo pickInfo = renderTaget.PickObject(pickMode, x, y);
+                    PickInfo pickInfo = renderTarget.PickObject(pickMode, x, y);
 
                     outputArgs.Type = pickInfo.Type;
                     outputArgs.ObjectId = pickInfo.ObjectId;
@@ -77,7 +77,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         #endregion
 
         #region Private Members
-        private readonly IRenderer renderTaget;
+        private readonly IRenderer renderTarget;
         #endregion
     }
 }
