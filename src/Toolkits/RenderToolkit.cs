@@ -264,7 +264,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             if (cachedCopy == null)
             {
                 cachedCopy = new RenderToolkit();
-                CoreToolkitFactory.Instance.RenderToolkit = (object)cachedCopy;
+                CoreToolkitFactory.Instance.RenderToolkit = cachedCopy;
             }
             return cachedCopy;
         }
