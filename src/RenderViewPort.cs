@@ -27,9 +27,7 @@ namespace Selmevex.Core.Component.Render.Implementation
         /// </summary>
         public static explicit operator RenderViewPort(SelmevexSG.SGViewPort inViewPort)
         {
-            RenderViewPort result = new RenderViewPort(inViewPort);
-
-            return result;
+            return new RenderViewPort(inViewPort);
         }
 
         #region IRenderViewPort Members
