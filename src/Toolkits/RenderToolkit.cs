@@ -235,8 +235,8 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 
             // A single-item list because the renderer's update API takes a collection of
             // occurrence ids.
-            var occurences = new List<int> { args.EntityId } ;
-            RenderTarget.UpdateScene(null, occurences, sender as ICadDocument, EUpdateSceneMode.AddOccurrences);
+            var occurrences = new List<int> { args.EntityId } ;
+            RenderTarget.UpdateScene(null, occurrences, sender as ICadDocument, EUpdateSceneMode.AddOccurrences);
         }
 
         private void OnOccurrenceRemovedHandler(object sender, RemoveOccurrenceEventArgs args)
@@ -249,8 +249,8 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             RenderTarget.HighlightObject(args.EntityId, EHighlightMode.DeselectParentAndAllChildren, EHighlightStyle.Selection, ((ICadDocument)sender).GetProduct());
             // The occurrence is deselected before removal so no selection highlight is left
             // pointing at a removed object.
-            var occurences = new List<int> { args.EntityId };
-            RenderTarget.UpdateScene(null, occurences, sender as ICadDocument, EUpdateSceneMode.RemoveOccurrences);
+            var occurrences = new List<int> { args.EntityId };
+            RenderTarget.UpdateScene(null, occurrences, sender as ICadDocument, EUpdateSceneMode.RemoveOccurrences);
         }
 
         /// <summary>
