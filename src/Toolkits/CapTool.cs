@@ -1073,42 +1073,42 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                 var strip = tessellationData.StripData[i];
                 if (strip.vertexList.Count <= 2) continue;
 
-                var v = 0;
-                var n = 1;
-                var temp = 2;
+                var slot0 = 0;
+                var slot1 = 1;
+                var slot2 = 2;
 
-                // A 3-slot ring buffer holds the strip's last three vertices. v, n and temp rotate
-                // by one each step.
-                var input = new int[3];
-                input[v] = strip.vertexList[0];
-                input[n] = strip.vertexList[1];
+                // A 3-slot ring buffer holds the strip's last three vertices. slot0, slot1 and
+                // slot2 rotate by one each step.
+                var window = new int[3];
+                window[slot0] = strip.vertexList[0];
+                window[slot1] = strip.vertexList[1];
 
-                var dirFlag = true;
+                var evenTriangle = true;
 
                 for (var j = 2; j < strip.vertexList.Count; ++j)
                 {
-                    input[temp] = strip.vertexList[j];
+                    window[slot2] = strip.vertexList[j];
 
-                    int ind1, ind2;
+                    int firstSlot, secondSlot;
 
                     // Winding alternates along a strip, so every other triangle swaps its first
                     // two vertices to keep all faces oriented the same way.
-                    if (dirFlag)
+                    if (evenTriangle)
                     {
-                        ind1 = v;
-                        ind2 = n;
-                        dirFlag = false;
+                        firstSlot = slot0;
+                        secondSlot = slot1;
+                        evenTriangle = false;
                     }
                     else
                     {
-                        ind1 = n;
-                        ind2 = v;
-                        dirFlag = true;
+                        firstSlot = slot1;
+                        secondSlot = slot0;
+                        evenTriangle = true;
                     }
 
-                    var id1 = input[ind1];
-                    var id2 = input[ind2];
-                    var id3 = input[temp];
+                    var id1 = window[firstSlot];
+                    var id2 = window[secondSlot];
+                    var id3 = window[slot2];
 
                     var triangleInput = new TriangleInput();
                     triangleInput.coord[0] = partData.PositionList[partData.Vertex2PositionMap[id1]];
@@ -1136,9 +1136,9 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                         s.vertexList.Add(m_bodyV - 1);
                         facePart.StripData.Add(s);
                     }
-                    v = v == 2 ? 0 : v + 1;
-                    n = n == 2 ? 0 : n + 1;
-                    temp = temp == 2 ? 0 : temp + 1;
+                    slot0 = slot0 == 2 ? 0 : slot0 + 1;
+                    slot1 = slot1 == 2 ? 0 : slot1 + 1;
+                    slot2 = slot2 == 2 ? 0 : slot2 + 1;
                 }
             }
         }
@@ -1160,38 +1160,38 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                     var vertexIndexData = new List<int>();
                     primitives.AddVertexIndexList(primitiveGroup, vertexIndexData);
 
-                    var v = 0;
-                    var n = 1;
-                    var temp = 2;
+                    var slot0 = 0;
+                    var slot1 = 1;
+                    var slot2 = 2;
 
-                    var input = new int[3];
-                    input[v] = strip.vertexList[0];
-                    input[n] = strip.vertexList[1];
+                    var window = new int[3];
+                    window[slot0] = strip.vertexList[0];
+                    window[slot1] = strip.vertexList[1];
 
-                    var dirFlag = true;
+                    var evenTriangle = true;
 
                     for (var j = 2; j < strip.vertexList.Count; ++j)
                     {
-                        input[temp] = strip.vertexList[j];
+                        window[slot2] = strip.vertexList[j];
 
-                        int ind1, ind2;
+                        int firstSlot, secondSlot;
 
-                        if (dirFlag)
+                        if (evenTriangle)
                         {
-                            ind1 = v;
-                            ind2 = n;
-                            dirFlag = false;
+                            firstSlot = slot0;
+                            secondSlot = slot1;
+                            evenTriangle = false;
                         }
                         else
                         {
-                            ind1 = n;
-                            ind2 = v;
-                            dirFlag = true;
+                            firstSlot = slot1;
+                            secondSlot = slot0;
+                            evenTriangle = true;
                         }
 
-                        var id1 = input[ind1];
-                        var id2 = input[ind2];
-                        var id3 = input[temp];
+                        var id1 = window[firstSlot];
+                        var id2 = window[secondSlot];
+                        var id3 = window[slot2];
 
                         primitives.AddVertex(partMesh.PositionList[partMesh.Vertex2PositionMap[id1]]);
                         primitives.AddVertex(partMesh.PositionList[partMesh.Vertex2PositionMap[id2]]);
@@ -1204,9 +1204,9 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
                         vertexIndexData.Add(primitives.VertexCount - 2);
                         vertexIndexData.Add(primitives.VertexCount - 1);
 
-                        v = v == 2 ? 0 : v + 1;
-                        n = n == 2 ? 0 : n + 1;
-                        temp = temp == 2 ? 0 : temp + 1;
+                        slot0 = slot0 == 2 ? 0 : slot0 + 1;
+                        slot1 = slot1 == 2 ? 0 : slot1 + 1;
+                        slot2 = slot2 == 2 ? 0 : slot2 + 1;
                     }
                 }
             }
